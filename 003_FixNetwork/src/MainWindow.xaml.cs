@@ -370,7 +370,7 @@ namespace FixNetwork
         //查看手动解决方法，2017年10月17日
         private void FixViewTipButton_Click(object sender, RoutedEventArgs e)
         {
-            Contact.OpenSiteByDefaultBrowser(CalabashTools.Encrypt.TEXT("https://www.baidu.com/s?wd=DNS%E8%A7%A3%E6%9E%90%E9%94%99%E8%AF%AF"));
+            SelfBLL.BLL.openSiteByDefaultBrowser(CalabashTools.Encrypt.TEXT("https://www.baidu.com/s?wd=DNS%E8%A7%A3%E6%9E%90%E9%94%99%E8%AF%AF"));
         }
     }
 }

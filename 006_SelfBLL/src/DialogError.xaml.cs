@@ -47,6 +47,15 @@ namespace SelfBLL
             }));
         }
 
+        /// <summary>
+        /// The exception's message and stack trace, when given, follow the content on their own
+        /// lines.
+        /// </summary>
+        public DialogError(int code, string content, Exception ex)
+            : this(code, ex == null ? content : content + Environment.NewLine + ex.Message + Environment.NewLine + ex.StackTrace)
+        {
+        }
+
         private void Window_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             this.DragMove();

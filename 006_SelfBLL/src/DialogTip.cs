@@ -6,7 +6,6 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Threading;
 using System.Xml.Serialization;
-using BLL=OBSToolsLibs.BLL;
 namespace SelfBLL
 {
     /// <summary>

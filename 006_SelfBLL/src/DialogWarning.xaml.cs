@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Threading;
-using BLL=OBSToolsLibs.BLL;
 
 namespace SelfBLL
 {
