@@ -10,10 +10,12 @@ namespace CalabashAdv
     {
         protected override void OnStartup(StartupEventArgs e)
         {
-            // The main window receives the raw command-line arguments. No StartupUri is set in
-            // App.xaml, so this window is the only one opened at launch.
+            // Both windows receive the raw command-line arguments. No StartupUri is set in
+            // App.xaml: the main window is shown here, and the ad selection window shows itself
+            // once its login has succeeded.
             MainWindow wnd = new MainWindow(e.Args);
             wnd.Show();
+            new SelectAdvWindow(e.Args);
         }
     }
 }

@@ -384,6 +384,16 @@ namespace CalabashAdv
                     imageModel.top = imageModel.top * 1080 / 100;
 
                 }
+                imageModel.left2 = adModel.InLineModel.creatives[0].linear.mediaFiles[0].RightX;
+                if (imageModel.left2 > 0)
+                {
+                    imageModel.left2 = imageModel.left2 * 1920 / 100;
+                }
+                imageModel.top2 = adModel.InLineModel.creatives[0].linear.mediaFiles[0].RightY;
+                if (imageModel.top2 > 0)
+                {
+                    imageModel.top2 = imageModel.top2 * 1080 / 100;
+                }
 
                 cacheList.Add(imageModel);
             }
@@ -813,7 +823,7 @@ namespace CalabashAdv
             {
                 // Any exception inside the hook is shown in a dialog and logged. The message is
                 // still returned as unhandled with zero.
-                new CalabashDialog.DialogError(21001001, CalabashTools.Encrypt.TEXT("其他异常"), err).Show();
+                new SelfBLL.DialogError(21001001, CalabashTools.Encrypt.TEXT("其他异常"), err).Show();
                 CalabashTools.Log.Write(err, CalabashTools.Log.LogType.Error);
             }
             return IntPtr.Zero;

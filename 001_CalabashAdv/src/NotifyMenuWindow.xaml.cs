@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Interop;
-using CalabashDialog;
+using SelfBLL;
 using CalabashTools;
 
 namespace CalabashAdv
@@ -33,15 +33,15 @@ namespace CalabashAdv
             {
                 IntPtr hwnd = new WindowInteropHelper(this).Handle;
 
-                IntPtr menuhandle = DialogBLL.GetSystemMenu(hwnd, 0);
+                IntPtr menuhandle = SelfBLL.BLL.GetSystemMenu(hwnd, 0);
 
-                int menucount = DialogBLL.GetMenuItemCount(menuhandle);
+                int menucount = SelfBLL.BLL.GetMenuItemCount(menuhandle);
 
                 // The loop counts down from the last item, so each index still exists while
                 // removals shrink the menu.
                 for (int i = menucount - 1; i >= 0; i--)
                 {
-                    DialogBLL.RemoveMenu(menuhandle, i, 1026);
+                    SelfBLL.BLL.RemoveMenu(menuhandle, i, 1026);
                 }
             }
             catch (Exception ex)
@@ -108,9 +108,9 @@ namespace CalabashAdv
                     DialogQuestion dialogQuestion = new DialogQuestion(Encrypt.TEXT("退出"), string.Format(Encrypt.TEXT("确定要退出{0}吗?"), Setting.ProductName));
                     dialogQuestion.ShowDialog();
 
-                    // The system exits only on YES. Any other answer leaves the main window as it
+                    // The system exits only on OK. Any other answer leaves the main window as it
                     // was.
-                    if (dialogQuestion.returnValue == DialogQuestion.DialogReturn.YES)
+                    if (dialogQuestion.returnValue == DialogQuestion.DialogReturn.OK)
                     {
                         SelectAdvWindow.selectWindow.ExitSystem();
                     }

@@ -17,6 +17,7 @@ using System.Text;
 using System.Diagnostics;
 
 using CalabashDialog;
+using SelfBLL;
 using CalabashTools;
 using CalabashShare;
 
@@ -180,6 +181,7 @@ namespace CalabashAdv
         /// <param name="e"></param>
         private void Logout_Button_Click(object sender, RoutedEventArgs e)
         {
+            IsLogout = true;
             Login();
         }
 
@@ -413,8 +415,8 @@ namespace CalabashAdv
                     // The menu is placed so its bottom-right corner sits at the cursor. The mouse
                     // position is in device pixels, so the size is converted to pixels for the
                     // subtraction and the result back to DIPs.
-                    notifyMenu.Left = BitmapBLL.ConvertPixelsToDIPixels(point.X - BitmapBLL.ConvertDIPixelsToPixels(notifyMenu.Width));
-                    notifyMenu.Top = BitmapBLL.ConvertPixelsToDIPixels(point.Y - BitmapBLL.ConvertDIPixelsToPixels(notifyMenu.Height));
+                    notifyMenu.Left = AdvBLL.ConvertPixelsToDIPixels(point.X - AdvBLL.ConvertDIPixelsToPixels(notifyMenu.Width));
+                    notifyMenu.Top = AdvBLL.ConvertPixelsToDIPixels(point.Y - AdvBLL.ConvertDIPixelsToPixels(notifyMenu.Height));
                 }
                 else
                 {
@@ -870,8 +872,8 @@ namespace CalabashAdv
 
             String imageName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), Encrypt.TEXT("Calabash"), Encrypt.TEXT("CalabashAdv"), adModel.saveFilename);//拼字符串路径,唯一值
 
-            // The download is started asynchronously, so the existence check below usually reports
-            // a file only when it is already cached from an earlier run.
+            // The download has finished when the call returns, so the existence check below sees the
+            // whole file; a failed download leaves none.
             ImageUtils.DownloadImageAsync(imageURL, imageName);
 
             if (AdvBLL.ImageExsits(imageName) == false)
@@ -929,7 +931,7 @@ namespace CalabashAdv
                 cacheList.Add(imageModel);
             }
 
-            imageModel.seconds = seconds;
+            imageModel.seconds = (int)seconds;
             imageModel.modelFlag = adModel.obsPlayId;//对应的视频帧的id标记
 
             ChangeImage2ShareMemory(imageModel);
@@ -946,13 +948,13 @@ namespace CalabashAdv
                 {
                     notifyIcon.Visible = false;
                     closeWindow();
-                    SysCtrl.TaskkillByPid();
+                    SelfBLL.BLL.taskkill();
                 }
                 catch (Exception e)
                 {
                     DialogError error = new DialogError(22001006, Encrypt.TEXT("退出系统功能失效") + Environment.NewLine + e.Message + Environment.NewLine + e.StackTrace);
                     error.Show();
-                    SysCtrl.TaskkillByPid();
+                    SelfBLL.BLL.taskkill();
                 }
             }));
         }
@@ -1008,7 +1010,7 @@ namespace CalabashAdv
             String requestURLString = bannerIdStr;
 
 
-            String jsonData = Contact.HttpGetConnectToServer(requestURLString, Encoding.UTF8, "");
+            String jsonData = NetworkBLL.HttpGetConnectToServer(requestURLString);
 
             //解析json
             advListModel = AdvListModel.Generate(jsonData);
@@ -1388,8 +1390,8 @@ namespace CalabashAdv
         /// <param name="imageModel"></param>
         private void ChangeImage2ShareMemory(ImageModel imageModel)
         {
-            // A missing or not-yet-downloaded image is silently skipped. Because the download in
-            // parseXML is asynchronous, pressing start too early sends nothing.
+            // A missing image, such as one whose download in parseXML failed, is silently skipped
+            // and nothing is sent.
             if (string.IsNullOrEmpty(imageModel.path))
                 return;
             if (File.Exists(imageModel.path) == false)

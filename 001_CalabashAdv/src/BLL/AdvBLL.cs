@@ -482,6 +482,16 @@ namespace CalabashAdv.BLL
             return ((double)pixels) * 96 / DPI;
         }
 
+        /// <summary>
+        /// 转换设备无关像素密度为像素密度
+        /// </summary>
+        /// <param name="diPixels">设备无关像素密度</param>
+        /// <returns>像素密度</returns>
+        public static double ConvertDIPixelsToPixels(double diPixels)
+        {
+            return diPixels * DPI / 96;
+        }
+
         #endregion
 
         #region 【Encryption】
