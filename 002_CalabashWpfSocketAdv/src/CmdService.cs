@@ -19,4 +19,14 @@ namespace CalabashWpfSocketAdv
         public int len;    //数据长度
         public int cmd;    //消息包状态码
     }
+
+    /// <summary>
+    /// 消息包状态码: the cmd of each frame exchanged with the companion app.
+    /// </summary>
+    public class CmdService
+    {
+        public const int REGISTER = 0x1;    //注册节点，内容为节点类型
+        public const int HEARTBEAT = 0x2;   //心跳
+        public const int ADVERT = 0x3;      //推送广告，内容为AdvJsonModel
+    }
 }

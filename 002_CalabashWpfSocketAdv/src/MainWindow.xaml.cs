@@ -163,7 +163,7 @@ namespace CalabashWpfSocketAdv
         {
             // An empty response, a body that is not a JSON object, or a missing "code" field is
             // each logged as a failure.
-            string response = CalabashTools.Network.HttpGetConnectToServer(url);
+            string response = CalabashAdv.BLL.NetworkBLL.HttpGetConnectToServer(url);
             if (string.IsNullOrEmpty(response))
             {
                 GeneralUtils.WriteLog(LogPath, string.Format(CalabashTools.Encrypt.TEXT(@"请求失败：{0}"), url), "INFO");
@@ -269,12 +269,12 @@ namespace CalabashWpfSocketAdv
                 try
                 {
                     this.Close();
-                    CalabashTools.SysCtrl.TaskkillByPid();
+                    SelfBLL.BLL.taskkill();
                 }
                 catch (Exception ex)
                 {
                     CalabashTools.Log.Write(ex);
-                    CalabashTools.SysCtrl.TaskkillByPid();
+                    SelfBLL.BLL.taskkill();
                 }
             }));
         }
