@@ -6,6 +6,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows;
+using SplashScreen = InstallOBS.Startup.SplashScreen;
 
 namespace InstallOBS
 {

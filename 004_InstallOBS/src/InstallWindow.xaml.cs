@@ -2034,6 +2034,12 @@ namespace InstallOBS
             dialog.Show();
         }
 
+        private void AboutTextBlock_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            SelfBLL.DialogAbout dialog = new SelfBLL.DialogAbout(Setting.ProductName, Setting.Adv, Setting.VersionName, Setting.UpdateDate);
+            dialog.Show();
+        }
+
         private bool isValidPath(string s)
         {
             if (s.Count() < 3)
