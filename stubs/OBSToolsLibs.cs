@@ -49,7 +49,7 @@ namespace OBSToolsLibs
         /// </summary>
         public static long GetTimeStamp()
         {
-            return (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+            return CalabashTools.DateTimeBLL.CurrentTimeInt();
         }
 
         /// <summary>

@@ -19,7 +19,6 @@ namespace InstallOBS.Startup
         /// </summary>
         public string Message
         {
-            get { return MessageTextBlock.Text; }
             set { MessageTextBlock.Text = value; }
         }
     }
