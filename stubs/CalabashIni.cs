@@ -26,7 +26,7 @@ namespace CalabashIni
                 string line = raw.Trim();
                 if (line.StartsWith("[") && line.EndsWith("]"))
                     current = line.Substring(1, line.Length - 2).Trim();
-                else if (current == section && line.IndexOf('=') > 0 && line.Substring(0, line.IndexOf('=')).Trim() == key)
+                else if (current == section && keyOf(line) == key)
                     return line.Substring(line.IndexOf('=') + 1).Trim();
             }
             return defaultValue;
@@ -47,7 +47,7 @@ namespace CalabashIni
             Encoding enc = Encoding.GetEncoding(encoding);
             List<string> lines = File.Exists(path) ? new List<string>(File.ReadAllLines(path, enc)) : new List<string>();
             string current = null;
-            int sectionEnd = -1;
+            int insertAt = -1;
             for (int i = 0; i < lines.Count; i++)
             {
                 string line = lines[i].Trim();
@@ -55,29 +55,26 @@ namespace CalabashIni
                 {
                     current = line.Substring(1, line.Length - 2).Trim();
                     if (current == section)
-                        sectionEnd = i + 1;
+                        insertAt = i + 1;
                 }
-                else if (current == section)
+                else if (current == section && keyOf(line) == key)
                 {
-                    if (line.IndexOf('=') > 0 && line.Substring(0, line.IndexOf('=')).Trim() == key)
-                    {
-                        lines[i] = key + "=" + value;
-                        sectionEnd = -2;
-                        break;
-                    }
-                    if (line.Length > 0)
-                        sectionEnd = i + 1;
+                    lines[i] = key + "=" + value;
+                    insertAt = -2;
+                    break;
+                }
+                else if (current == section && line.Length > 0)
+                {
+                    insertAt = i + 1;
                 }
             }
-            if (sectionEnd == -1)
+            if (insertAt == -1)
             {
                 lines.Add("[" + section + "]");
-                lines.Add(key + "=" + value);
+                insertAt = lines.Count;
             }
-            else if (sectionEnd >= 0)
-            {
-                lines.Insert(sectionEnd, key + "=" + value);
-            }
+            if (insertAt >= 0)
+                lines.Insert(insertAt, key + "=" + value);
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
             File.WriteAllLines(path, lines, enc);
         }
@@ -85,6 +82,12 @@ namespace CalabashIni
         public void WriteBool(string section, string key, bool value, string encoding)
         {
             WriteString(section, key, value.ToString(), encoding);
+        }
+
+        private static string keyOf(string line)
+        {
+            int equal = line.IndexOf('=');
+            return equal > 0 ? line.Substring(0, equal).Trim() : null;
         }
     }
 }

@@ -66,6 +66,12 @@ public class CalabashAdvTests
         Assert.Equal(new[] { 320, 180, 10, 20, 60, 70 }, new[] { media.Width, media.Height, media.LeftX, media.LeftY, media.RightX, media.RightY });
         Assert.Equal("http://t.example/s?id=7&e=complete", linear.trackings[1].Value);
         Assert.Equal("banner.png", AdvBLL.ParserImageNameByURL(media.Value));
+
+        // The preview and the start button read the image from the plugin's folder under the
+        // name the detail download gave it.
+        model.saveFilename = "b9z3fbanner.png";
+        Assert.Equal(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Calabash", "CalabashAdv", "b9z3fbanner.png"), AdvBLL.ParseImagePath(model));
+        Assert.Equal("", AdvBLL.ParseImagePath(new AdvModel()));
     }
 
     /// <summary>
