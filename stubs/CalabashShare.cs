@@ -72,8 +72,8 @@ namespace CalabashShare
         /// </summary>
         public static void SendBitmapFile(ShareMemory memory, ShareBitmapFileModel model, bool clear)
         {
-            byte[] path = Encoding.Unicode.GetBytes(model.path ?? "");
-            if (memory == null || 28 + path.Length + 2 > memory.size)
+            byte[] path = Encoding.Unicode.GetBytes(model.path);
+            if (28 + path.Length + 2 > memory.size)
                 return;
             lock (memory)
             {

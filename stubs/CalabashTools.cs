@@ -43,7 +43,7 @@ namespace CalabashTools
 
         public static void Write(Exception e, LogType type)
         {
-            Write(string.Format("[{0}] {1}{2}{3}", type, e == null ? "" : e.Message, Environment.NewLine, e == null ? "" : e.StackTrace));
+            Write(string.Format("[{0}] {1}{2}{3}", type, e.Message, Environment.NewLine, e.StackTrace));
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace CalabashTools
 
         public static bool ExistFile(string path)
         {
-            return !string.IsNullOrEmpty(path) && File.Exists(path);
+            return File.Exists(path);
         }
     }
 
