@@ -23,8 +23,9 @@ public class CalabashAdvTests
      <Linear>
       <Duration>00:01:30</Duration>
       <MediaFiles>
-       <MediaFile type=""image/png"" width=""320"" height=""180"" position=""10,20;60,70"">http://m.example/img/banner.png</MediaFile>
+       <MediaFile type=""image/png"" width=""320"" height=""180"" position=""10,20;60,70"">http://m.example/img/banner.png?v=1&s=2</MediaFile>
       </MediaFiles>
+      <VideoClicks><ClickThrough>http://c.example/go?id=7&u=3</ClickThrough></VideoClicks>
       <TrackingEvents>
        <Tracking event=""start"">http://t.example/s?id=7&e=start</Tracking>
        <Tracking event=""complete"">http://t.example/s?id=7&e=complete</Tracking>
@@ -62,7 +63,8 @@ public class CalabashAdvTests
         Assert.Equal(90, linear.Duration);
         Assert.Equal(-1, AdvBLL.ParserDurationSecond(""));
         AdvModel.InLine.Creative.Linear.MediaFile media = linear.mediaFiles[0];
-        Assert.Equal("http://m.example/img/banner.png", media.Value);
+        Assert.Equal("http://m.example/img/banner.png?v=1&s=2", media.Value);
+        Assert.Equal("http://c.example/go?id=7&u=3", linear.videoClicks.clickThrough.Value);
         Assert.Equal(new[] { 320, 180, 10, 20, 60, 70 }, new[] { media.Width, media.Height, media.LeftX, media.LeftY, media.RightX, media.RightY });
         Assert.Equal("http://t.example/s?id=7&e=complete", linear.trackings[1].Value);
         Assert.Equal("banner.png", AdvBLL.ParserImageNameByURL(media.Value));

@@ -85,16 +85,16 @@ namespace CalabashAdv
         /// <param name="tryTimes">重试次数限制</param>
         public void Start(Image i, string url, int tryTimes = 1)
         {
-            //抽象化后用于不明类型路径
-            var uri = new Uri(url);
             //获取图片
             BitmapImage bi = null;
             try
             {
+                //抽象化后用于不明类型路径
+                var uri = new Uri(url);
                 //网络请求
                 if ("http".Equals(uri.Scheme, StringComparison.CurrentCultureIgnoreCase) || "https".Equals(uri.Scheme, StringComparison.CurrentCultureIgnoreCase))
                 {
-                    var wc = new WebClient();
+                    using (var wc = new WebClient())
                     using (var ms = new MemoryStream(wc.DownloadData(uri)))
                     {
                         bi = new BitmapImage();
@@ -131,13 +131,13 @@ namespace CalabashAdv
                         // to the UI thread.
                         bi.Freeze();
                     }
-                    // Controls may only be touched on the UI thread, so the result is posted
-                    // through the Dispatcher.
-                    Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)(() =>
-                    {
-                        ImageQueue_OnComplate(i, url, bi);
-                    }));
                 }
+                // Controls may only be touched on the UI thread, so the result is posted through
+                // the Dispatcher; an address of another scheme gives no image and shows the error.
+                Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)(() =>
+                {
+                    ImageQueue_OnComplate(i, url, bi);
+                }));
             }
             catch (Exception)
             {

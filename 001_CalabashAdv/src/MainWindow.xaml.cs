@@ -170,11 +170,26 @@ namespace CalabashAdv
 
                 //解析XML（主要是获取图片地址）
                 bool parserResult = parserXML(ref adModel);
+                v1.Result = parserResult;
             };
 
             //完成后的事件
             bw.RunWorkerCompleted += (e2, v2) =>
             {
+                // A missing address, a failed download or a failed parse was already reported, and
+                // an exception is reported here: none of them shows the image or reaches 100%.
+                if (v2.Error != null)
+                {
+                    progressMessageBuilder.Append(string.Format(CalabashTools.Encrypt.TEXT("[{0}] : XML 文件解析出错.请查检后重试.{1}"),
+                        CalabashTools.DateTimeBLL.GetTimeHHMMSSByDateTime2(DateTime.Now), Environment.NewLine));
+                    refreshProgressMessageView();
+                    CalabashTools.Log.Write(v2.Error, CalabashTools.Log.LogType.Error);
+                }
+                if (v2.Error != null || !true.Equals(v2.Result))
+                {
+                    return;
+                }
+
                 //展示图片
                 ShowImage(adModel);
 
@@ -503,8 +518,14 @@ namespace CalabashAdv
             //读取XmlReaderSettings对象
             FileUtils.ReplaceFileContent(xmlPath, CalabashTools.Encrypt.TEXT("&"), CalabashTools.Encrypt.TEXT("#And#"));
             XmlReader reader = XmlReader.Create(xmlPath, settings);
-            xmlDocument.Load(reader);
-            reader.Close(); //加载后要关闭.不关闭删除会报异常
+            try
+            {
+                xmlDocument.Load(reader);
+            }
+            finally
+            {
+                reader.Close(); //加载后要关闭.不关闭删除会报异常
+            }
 
             return xmlDocument;
         }
@@ -575,7 +596,7 @@ namespace CalabashAdv
                             {
                                 creative.linear.videoClicks.clickThrough = new AdvModel.InLine.Creative.Linear.VideoClicks.ClickThrough();
                             }
-                            creative.linear.videoClicks.clickThrough.Value = clickThroughNode.InnerText.Trim();
+                            creative.linear.videoClicks.clickThrough.Value = Regex.Replace(clickThroughNode.InnerText.Trim(), CalabashTools.Encrypt.TEXT("#And#"), CalabashTools.Encrypt.TEXT("&"));
 
 
                         }
@@ -599,7 +620,7 @@ namespace CalabashAdv
                                     mediaFile.Width = width;
                                     mediaFile.Height = height;
                                     mediaFile.Type = xex.GetAttribute(CalabashTools.Encrypt.TEXT("type")).ToString();
-                                    mediaFile.Value = xex.InnerText.Trim();
+                                    mediaFile.Value = Regex.Replace(xex.InnerText.Trim(), CalabashTools.Encrypt.TEXT("#And#"), CalabashTools.Encrypt.TEXT("&"));
                                     //position="41.041666666666671,36.111111111111114;80.5,67.592592592592595"
                                     string position = xex.GetAttribute(CalabashTools.Encrypt.TEXT("position")).ToString();
                                     // Position holds two corner points, each as "x,y", joined by

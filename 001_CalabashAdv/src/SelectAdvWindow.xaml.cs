@@ -314,6 +314,7 @@ namespace CalabashAdv
         {
             try
             {
+                notifyIcon.Visible = false;
                 stopObsMonitorThread();
             }
             catch (Exception exp)
@@ -488,8 +489,8 @@ namespace CalabashAdv
         {
             if (coupleModel == null) return;
 
-            // This reads coupleModel.advModel without a null check. A failed detail download
-            // therefore reaches here with a null advModel.
+            // A failed detail download reaches here with a null advModel: the path is then empty
+            // and the description is left blank.
             String imagePath = AdvBLL.ParseImagePath(coupleModel.advModel);//显示右侧的预览按钮
 
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
@@ -500,7 +501,7 @@ namespace CalabashAdv
                 RightTypeTextBlock.Text = String.Format(Encrypt.TEXT("类型：{0}"), AdvListItemModel.GetTypeString(coupleModel.listItemModel.format));
                 RightDurationTextBlock.Text = String.Format(Encrypt.TEXT("时长：{0}秒"), coupleModel.listItemModel.durationInt);
                 RightPriceTextBlock.Text = String.Format(Encrypt.TEXT("￥{0}"), coupleModel.listItemModel.price);
-                RightDescTextBlock.Text = coupleModel.advModel.InLineModel.Description;
+                RightDescTextBlock.Text = coupleModel.advModel == null ? "" : coupleModel.advModel.InLineModel.Description;
                 // The preview button is shown only for GIF paths. Static images only use the
                 // first-frame preview.
                 if (imagePath.EndsWith(Encrypt.TEXT(".gif")))//显示右侧的预览按钮
@@ -592,7 +593,7 @@ namespace CalabashAdv
 
             // The file is read fully into memory, so the BitmapImage does not keep the file locked
             // after loading.
-            using (BinaryReader reader = new BinaryReader(File.Open(imagePath, System.IO.FileMode.Open)))//建立读取二进制文件流对象
+            using (BinaryReader reader = new BinaryReader(File.Open(imagePath, System.IO.FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))//建立读取二进制文件流对象
             {
                 System.IO.FileInfo file = new System.IO.FileInfo(imagePath);
                 int count = (int)file.Length;
@@ -667,7 +668,7 @@ namespace CalabashAdv
             if (string.IsNullOrEmpty(setting.loginAccount))
                 setting.loginAccount = Setting.DefaultLoginAccount;
 
-            setting.loginPassword = setting.ini.ReadString(Encrypt.TEXT("login"), Encrypt.TEXT("login_password"), Setting.DefaultLoginPassword, Encrypt.TEXT("UTF-8"));
+            setting.loginPassword = Setting.UnprotectPassword(setting.ini.ReadString(Encrypt.TEXT("login"), Encrypt.TEXT("login_password"), Setting.DefaultLoginPassword, Encrypt.TEXT("UTF-8")));
             if (string.IsNullOrEmpty(setting.loginPassword))
                 setting.loginPassword = Setting.DefaultLoginPassword;
 
@@ -750,7 +751,7 @@ namespace CalabashAdv
         }
         /// <summary>
         /// When remember is off, the saved account and password are both overwritten with empty
-        /// strings in the ini file.
+        /// strings in the ini file; a remembered password is saved encrypted.
         /// </summary>
         private void RecordLoginPassword(DialogLogin dialog, Boolean rememberFlag)
         {
@@ -775,7 +776,7 @@ namespace CalabashAdv
             {
                 setting.loginPassword = Encrypt.TEXT("");
             }
-            setting.ini.WriteString(Encrypt.TEXT("login"), Encrypt.TEXT("login_password"), setting.loginPassword, Encrypt.TEXT("UTF-8"));
+            setting.ini.WriteString(Encrypt.TEXT("login"), Encrypt.TEXT("login_password"), Setting.ProtectPassword(setting.loginPassword), Encrypt.TEXT("UTF-8"));
         }
 
         /// <summary>
@@ -805,7 +806,7 @@ namespace CalabashAdv
 
         public void AddCoupleModel(String url, AdvCoupleModel model)
         {
-            if (String.IsNullOrEmpty(url) || model == null)
+            if (String.IsNullOrEmpty(url) || model == null || model.advModel == null)
                 return;
             if (coupleModels == null)
                 coupleModels = new Dictionary<string, AdvCoupleModel>();
@@ -822,7 +823,7 @@ namespace CalabashAdv
         {
 
             // Results are cached per detail URL in coupleModels. A URL seen before returns its
-            // stored model without downloading again.
+            // stored model without downloading again; a failed download is not cached.
             if (coupleModels != null)
                 if (coupleModels.ContainsKey(xmlURL) == true)
                     return coupleModels[xmlURL].advModel;
@@ -979,8 +980,8 @@ namespace CalabashAdv
             String bannerName = "";
 
             {
-                // With an empty combo box, bannerIdStr stays empty and the request goes to an
-                // empty URL.
+                // With an empty combo box, bannerIdStr stays empty: nothing is requested and the
+                // list already loaded is kept.
                 if (ShowPosition_ComboBox.Items.Count > 0)
                 {
                     ComboBoxItem comboBoxItem = (ComboBoxItem)ShowPosition_ComboBox.SelectedItem;
@@ -1008,7 +1009,8 @@ namespace CalabashAdv
 
 
             String requestURLString = bannerIdStr;
-
+            if (string.IsNullOrEmpty(requestURLString))
+                return false;
 
             String jsonData = NetworkBLL.HttpGetConnectToServer(requestURLString);
 
@@ -1306,9 +1308,10 @@ namespace CalabashAdv
                     {
                         return IntPtr.Zero;
                     }
-                    // State -1 means playback started. The first -1 for an id is only recorded and
-                    // sends no tracking request. A later -1 sends the start tracking request only
-                    // while the stored state is not 4.
+                    // State -1 is AdConfig.TRACKING_STOP (hidden); the start is state 0, sent below on
+                    // every play. The first -1 for an id is only recorded and sends no tracking
+                    // request. A later -1 sends the stop tracking request only while the stored state
+                    // is not 4.
                     if (newState == -1)//开始播放，同一图片只执行一次，后订阅的都失效了
                     {
                         if (lastStateDict.ContainsKey(contentId))

@@ -2,6 +2,8 @@ using CalabashIni;
 using System;
 using System.IO;
 using System.Net.Mail;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace CalabashAdv
 {
@@ -28,6 +30,33 @@ namespace CalabashAdv
         {
             // Joins name and version with a single space between them.
             return ProductName + CalabashTools.Encrypt.TEXT(" ") + VersionName;
+        }
+
+        /// <summary>
+        /// The remembered password is written to the ini file encrypted for the current Windows
+        /// user; an empty password stays empty.
+        /// </summary>
+        public static string ProtectPassword(string password)
+        {
+            if (string.IsNullOrEmpty(password))
+                return "";
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
+        }
+
+        /// <summary>
+        /// A value that does not decrypt, such as one saved in plain text before, is returned as it
+        /// is.
+        /// </summary>
+        public static string UnprotectPassword(string saved)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(saved), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception)
+            {
+                return saved;
+            }
         }
 
         public Boolean loginAutoFlag;

@@ -102,7 +102,8 @@ namespace CalabashAdv.BLL
             {
                 return "";
             }
-            string[] s1 = url.Split('/');
+            // The query is not part of the file name.
+            string[] s1 = url.Split('?')[0].Split('/');
             return s1[s1.Length - 1];
         }
 
@@ -301,9 +302,15 @@ namespace CalabashAdv.BLL
             // Comments are skipped so that every child node can be cast to XmlElement in
             // ParseAdvmodels.
             XmlReader reader = XmlReader.Create(xmlPath, setting);
-            xmlObject.Load(reader);
-            // The reader is closed after Load so the file is not held open.
-            reader.Close();
+            try
+            {
+                xmlObject.Load(reader);
+            }
+            finally
+            {
+                // The reader is closed after Load, even a failed one, so the file is not held open.
+                reader.Close();
+            }
             return xmlObject;
         }
 
@@ -371,7 +378,7 @@ namespace CalabashAdv.BLL
                             {
                                 creative.linear.videoClicks.clickThrough = new AdvModel.InLine.Creative.Linear.VideoClicks.ClickThrough();
                             }
-                            creative.linear.videoClicks.clickThrough.Value = clickThrough.InnerText.Trim();
+                            creative.linear.videoClicks.clickThrough.Value = Regex.Replace(clickThrough.InnerText.Trim(), Encrypt.TEXT("#And#"), Encrypt.TEXT("&"));
                         }
                         //MediaFiles
                         XmlNode mediaFiles = linear.SelectSingleNode(Encrypt.TEXT("MediaFiles"));
@@ -393,7 +400,7 @@ namespace CalabashAdv.BLL
                                     mediafileModel.Width = width;
                                     mediafileModel.Height = height;
                                     mediafileModel.Type = mediael.GetAttribute(Encrypt.TEXT("type")).ToString();
-                                    mediafileModel.Value = mediael.InnerText.Trim();
+                                    mediafileModel.Value = Regex.Replace(mediael.InnerText.Trim(), Encrypt.TEXT("#And#"), Encrypt.TEXT("&"));
                                     string position = mediael.GetAttribute(Encrypt.TEXT("position")).ToString();
                                     // position holds four numbers separated by ',' or ';', e.g.
                                     // "10,20;110,220" gives LeftX 10, LeftY 20, RightX 110 and

@@ -24,16 +24,16 @@ namespace CalabashAdv.BLL
             // http, such as "\"C:\b\x.exe\" %1".
             RegistryKey browserRegisterKey = Registry.ClassesRoot.OpenSubKey("http\\shell\\open\\command\\");
             string defaultBrowserFilePath = browserRegisterKey.GetValue("").ToString();
+            browserRegisterKey.Close();
             // Cuts the command just after ".exe", and for a quoted path the next assignment keeps
             // the closing quote too. In the example, IndexOf gives 7, so the quoted result is the
-            // first 12 characters. The existence check below uses characters 1 to 10, which is the
-            // path without quotes.
+            // first 12 characters. The existence check below uses that path without quotes.
             string defaultBrowserExe = defaultBrowserFilePath.Substring(0, Encrypt.TEXT(".exe").Length + defaultBrowserFilePath.ToLower().IndexOf(Encrypt.TEXT(".exe")));
             if (defaultBrowserFilePath.StartsWith("\""))
             {
                 defaultBrowserExe = defaultBrowserFilePath.Substring(0, 1 + Encrypt.TEXT(".exe").Length + defaultBrowserFilePath.ToLower().IndexOf(Encrypt.TEXT(".exe")));
             }
-            if (File.Exists(defaultBrowserFilePath.Substring(1, Encrypt.TEXT(".exe").Length - 1 + defaultBrowserFilePath.ToLower().IndexOf(Encrypt.TEXT(".exe")))))
+            if (File.Exists(defaultBrowserExe.Trim('"')))
             {
                 System.Diagnostics.Process.Start(defaultBrowserExe, url);
             }
@@ -139,6 +139,7 @@ namespace CalabashAdv.BLL
         /// </summary>
         public static string HttpGetConnectToServer(string serverUrl)
         {
+            HttpWebResponse resp = null;
             try
             {
                 HttpWebRequest req = WebRequest.Create(serverUrl) as HttpWebRequest;
@@ -150,7 +151,7 @@ namespace CalabashAdv.BLL
                 // This setting applies to the whole ServicePoint for the host, not only to this
                 // request.
                 req.ServicePoint.Expect100Continue = false;
-                HttpWebResponse resp = req.GetResponse() as HttpWebResponse;
+                resp = req.GetResponse() as HttpWebResponse;
                 Stream stream = resp.GetResponseStream();
                 // Gzip is decompressed by hand because AutomaticDecompression is not set on the
                 // request.
@@ -167,6 +168,8 @@ namespace CalabashAdv.BLL
             }
             catch (Exception)
             {
+                if (resp != null)
+                    resp.Close();
                 return string.Empty;
             }
         }

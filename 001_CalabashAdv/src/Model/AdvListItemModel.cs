@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using CalabashTools;
 using Newtonsoft.Json;
@@ -77,14 +78,14 @@ namespace CalabashAdv.Model
         /// <summary>
         /// TryParse writes 0 when it fails, so a null or non-numeric string turns the -1 default
         /// into 0. For example, duration "15" gives 15 and duration null gives 0. A value of -1
-        /// therefore means this method never ran. double.TryParse uses the current culture.
+        /// therefore means this method never ran. The price is read with '.' as its decimal point.
         /// </summary>
         public void ConvertParas()
         {
             int.TryParse(duration,out durationInt);
             int.TryParse(zoneId, out zoneIdInt);
             int.TryParse(bannerId, out bannerIdInt);
-            double.TryParse(price, out priceDouble);
+            double.TryParse(price, NumberStyles.Float, CultureInfo.InvariantCulture, out priceDouble);
         }
 
         /// <summary>

@@ -44,7 +44,7 @@ namespace CalabashAdv.Model
 
             foreach (var item in zoneArray)
             {
-                if (item != null)
+                if (item != null && item.Type != JTokenType.Null)
                 {
                     string zoneName = item[Encrypt.TEXT("zoneName")].ToString();
                     string zoneId = item[Encrypt.TEXT("zoneId")].ToString();

@@ -23,10 +23,12 @@ namespace CalabashAdv.Utils
             FileStream fileStream;
             try
             {
-                fileStream = new FileStream(filePath, FileMode.Create);
-                fileStream.Write(data, 0, data.Length);
-                fileStream.Flush();
-                fileStream.Close();
+                using (fileStream = new FileStream(filePath, FileMode.Create))
+                {
+                    fileStream.Write(data, 0, data.Length);
+                    fileStream.Flush();
+                    fileStream.Close();
+                }
             }
             catch
             {
