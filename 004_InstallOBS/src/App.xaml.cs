@@ -33,11 +33,12 @@ namespace InstallOBS
                 while (i < 3)
                 {
                     // The task runs off the UI thread, so splash text is set through its
-                    // dispatcher.
+                    // dispatcher, with the count as it is now.
+                    int n = i;
                     splashScreen.Dispatcher.BeginInvoke(new Action(
                         delegate
                         {
-                            splashScreen.Message = "Loading:  Plugin " + i;
+                            splashScreen.Message = "Loading:  Plugin " + n;
                         }));
                     i++;
 

@@ -97,9 +97,9 @@ namespace InstallOBS
         private bool needInstallObs = true;
 
         /// <summary>
-        /// 是否已经执行过一次OBS检测
+        /// 是否检测OBS是否安装成功
         /// </summary>
-        private bool checkOBSSuccess = false;
+        private bool checkOBSSuccess = true;
 
         /// <summary>
         /// 是否停止后台任务
@@ -915,6 +915,8 @@ namespace InstallOBS
         public bool DownloadDotnet(string filename)
         {
             float percent = 0;
+            System.Net.HttpWebResponse httpWebResponse = null;
+            System.IO.Stream so = null;
             try
             {
                 string fileAddressDotnet = OBSToolsLibs.Common.HttpGetConnectToServer("http://download.quavodex.example/download/downloadsoft.php?a=0079cb8b7e61e2269f1ccc8d2ba3f953&t=" + OBSToolsLibs.Common.GetTimeStamp());
@@ -935,11 +937,11 @@ namespace InstallOBS
                     {
                         FirstTextBlock.Text = OBSToolsLibs.Common.TEXT("正在下载Net Framework 4.0...(0%)");
                     }));
-                System.Net.HttpWebResponse httpWebResponse = (System.Net.HttpWebResponse)((System.Net.HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
+                httpWebResponse = (System.Net.HttpWebResponse)((System.Net.HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
                 long totalSize = httpWebResponse.ContentLength;
 
                 System.IO.Stream st = httpWebResponse.GetResponseStream();
-                System.IO.Stream so = new System.IO.FileStream(filename, System.IO.FileMode.Create);
+                so = new System.IO.FileStream(filename, System.IO.FileMode.Create);
 
                 long instantSize = 0;
                 byte[] by = new byte[1024];
@@ -976,6 +978,14 @@ namespace InstallOBS
                         SelfBLL.DialogError dialog = new SelfBLL.DialogError(102, OBSToolsLibs.Common.TEXT(".Net4.0文件下载出错") + System.Environment.NewLine + ex.Message + Environment.NewLine + ex.StackTrace);
                         dialog.Show();
                     }));
+                if (httpWebResponse != null)
+                {
+                    httpWebResponse.Close();
+                }
+                if (so != null)
+                {
+                    so.Close();
+                }
             }
             return false;
         }
@@ -987,6 +997,8 @@ namespace InstallOBS
         public bool DownloadDirectXRepair(string filename)
         {
             float percent = 0;
+            System.Net.HttpWebResponse httpWebResponse = null;
+            System.IO.Stream so = null;
             try
             {
                 string fileAddressDotnet = OBSToolsLibs.Common.HttpGetConnectToServer("http://download.quavodex.example/download/downloadsoft.php?a=349fdc592c7a46885322e24fd1aef612&t=" + OBSToolsLibs.Common.GetTimeStamp());
@@ -1007,11 +1019,11 @@ namespace InstallOBS
                     {
                         FirstTextBlock.Text = OBSToolsLibs.Common.TEXT("正在下载DirectX环境修复工具...(0%)");
                     }));
-                System.Net.HttpWebResponse httpWebResponse = (System.Net.HttpWebResponse)((System.Net.HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
+                httpWebResponse = (System.Net.HttpWebResponse)((System.Net.HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
                 long totalSize = httpWebResponse.ContentLength;
 
                 System.IO.Stream st = httpWebResponse.GetResponseStream();
-                System.IO.Stream so = new System.IO.FileStream(filename, System.IO.FileMode.Create);
+                so = new System.IO.FileStream(filename, System.IO.FileMode.Create);
 
                 long instantSize = 0;
                 byte[] by = new byte[1024];
@@ -1048,6 +1060,14 @@ namespace InstallOBS
                         SelfBLL.DialogError dialog = new SelfBLL.DialogError(102, OBSToolsLibs.Common.TEXT("DirectX修复工具文件下载出错") + System.Environment.NewLine + ex.Message + Environment.NewLine + ex.StackTrace);
                         dialog.Show();
                     }));
+                if (httpWebResponse != null)
+                {
+                    httpWebResponse.Close();
+                }
+                if (so != null)
+                {
+                    so.Close();
+                }
             }
             return false;
         }
@@ -1055,6 +1075,8 @@ namespace InstallOBS
         public bool DownloadVc2013x86(string filename)
         {
             float percent = 0;
+            System.Net.HttpWebResponse httpWebResponse = null;
+            System.IO.Stream so = null;
             try
             {
                 string fileAddressDotnet = OBSToolsLibs.Common.HttpGetConnectToServer("http://download.quavodex.example/download/downloadsoft.php?a=321e0b61d8d98e4d7170499d97bc1b73&t=" + OBSToolsLibs.Common.GetTimeStamp());
@@ -1075,11 +1097,13 @@ namespace InstallOBS
                     {
                         FirstTextBlock.Text = OBSToolsLibs.Common.TEXT("正在下载32位VC2013环境...(0%)");
                     }));
-                System.Net.HttpWebResponse httpWebResponse = (System.Net.HttpWebResponse)((System.Net.HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
+                httpWebResponse = (System.Net.HttpWebResponse)((System.Net.HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
                 long totalSize = httpWebResponse.ContentLength;
 
                 System.IO.Stream st = httpWebResponse.GetResponseStream();
-                System.IO.Stream so = new System.IO.FileStream(filename, System.IO.FileMode.Create);
+                // The download goes to a .tmp file that takes the real name only once it is
+                // complete, so a download that breaks off is never taken for the package.
+                so = new System.IO.FileStream(filename + OBSToolsLibs.Common.TEXT(".tmp"), System.IO.FileMode.Create);
 
                 long instantSize = 0;
                 byte[] by = new byte[1024];
@@ -1106,6 +1130,7 @@ namespace InstallOBS
                 }
                 so.Close();
                 st.Close();
+                File.Move(filename + OBSToolsLibs.Common.TEXT(".tmp"), filename);
                 return true;
             }
             catch (Exception ex)
@@ -1116,6 +1141,14 @@ namespace InstallOBS
                          SelfBLL.DialogError dialog = new SelfBLL.DialogError(102, OBSToolsLibs.Common.TEXT("32位VC2013安装文件下载出错") + System.Environment.NewLine + ex.Message + Environment.NewLine + ex.StackTrace);
                          dialog.Show();
                      }));
+                if (httpWebResponse != null)
+                {
+                    httpWebResponse.Close();
+                }
+                if (so != null)
+                {
+                    so.Close();
+                }
             }
             return false;
         }
@@ -1123,6 +1156,8 @@ namespace InstallOBS
         public bool DownloadVc2013x64(string filename)
         {
             float percent = 0;
+            System.Net.HttpWebResponse httpWebResponse = null;
+            System.IO.Stream so = null;
             try
             {
                 string fileAddressDotnet = OBSToolsLibs.Common.HttpGetConnectToServer("http://download.quavodex.example/download/downloadsoft.php?a=abb8bd4ecaf31f0b0ea130b1a2f69029&t=" + OBSToolsLibs.Common.GetTimeStamp());
@@ -1143,11 +1178,13 @@ namespace InstallOBS
                     {
                         FirstTextBlock.Text = OBSToolsLibs.Common.TEXT("正在下载64位VC2013环境...(0%)");
                     }));
-                System.Net.HttpWebResponse httpWebResponse = (System.Net.HttpWebResponse)((System.Net.HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
+                httpWebResponse = (System.Net.HttpWebResponse)((System.Net.HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
                 long totalSize = httpWebResponse.ContentLength;
 
                 System.IO.Stream st = httpWebResponse.GetResponseStream();
-                System.IO.Stream so = new System.IO.FileStream(filename, System.IO.FileMode.Create);
+                // The download goes to a .tmp file that takes the real name only once it is
+                // complete, so a download that breaks off is never taken for the package.
+                so = new System.IO.FileStream(filename + OBSToolsLibs.Common.TEXT(".tmp"), System.IO.FileMode.Create);
 
                 long instantSize = 0;
                 byte[] by = new byte[1024];
@@ -1174,6 +1211,7 @@ namespace InstallOBS
                 }
                 so.Close();
                 st.Close();
+                File.Move(filename + OBSToolsLibs.Common.TEXT(".tmp"), filename);
 
                 return true;
             }
@@ -1185,6 +1223,14 @@ namespace InstallOBS
                         SelfBLL.DialogError dialog = new SelfBLL.DialogError(102, OBSToolsLibs.Common.TEXT("64位VC2013安装文件下载出错") + System.Environment.NewLine + ex.Message + Environment.NewLine + ex.StackTrace);
                         dialog.Show();
                     }));
+                if (httpWebResponse != null)
+                {
+                    httpWebResponse.Close();
+                }
+                if (so != null)
+                {
+                    so.Close();
+                }
             }
             return false;
         }
@@ -1192,6 +1238,8 @@ namespace InstallOBS
         public bool DownloadOBSx86(string filename)
         {
             float percent = 0;
+            System.Net.HttpWebResponse httpWebResponse = null;
+            System.IO.Stream so = null;
             try
             {
                 string fileAddressOBS = OBSToolsLibs.Common.HttpGetConnectToServer("http://download.quavodex.example/download/downloadsoft.php?a=1c2f1f242be6065a398827e98ecd03d3&t=" + OBSToolsLibs.Common.GetTimeStamp());
@@ -1213,11 +1261,13 @@ namespace InstallOBS
                     {
                         FirstTextBlock.Text = OBSToolsLibs.Common.TEXT("正在下载32位OBS...(0%)");
                     }));
-                System.Net.HttpWebResponse httpWebResponse = (System.Net.HttpWebResponse)((System.Net.HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
+                httpWebResponse = (System.Net.HttpWebResponse)((System.Net.HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
                 long totalSize = httpWebResponse.ContentLength;
 
                 System.IO.Stream st = httpWebResponse.GetResponseStream();
-                System.IO.Stream so = new System.IO.FileStream(filename, System.IO.FileMode.Create);
+                // The download goes to a .tmp file that takes the real name only once it is
+                // complete, so a download that breaks off is never taken for the package.
+                so = new System.IO.FileStream(filename + OBSToolsLibs.Common.TEXT(".tmp"), System.IO.FileMode.Create);
 
                 long instantSize = 0;
                 byte[] by = new byte[1024];
@@ -1244,6 +1294,7 @@ namespace InstallOBS
                 }
                 so.Close();
                 st.Close();
+                File.Move(filename + OBSToolsLibs.Common.TEXT(".tmp"), filename);
                 return true;
             }
             catch (Exception ex)
@@ -1254,6 +1305,14 @@ namespace InstallOBS
                         SelfBLL.DialogError dialog = new SelfBLL.DialogError(102, OBSToolsLibs.Common.TEXT("32位OBS文件下载出错") + System.Environment.NewLine + ex.Message + Environment.NewLine + ex.StackTrace);
                         dialog.Show();
                     }));
+                if (httpWebResponse != null)
+                {
+                    httpWebResponse.Close();
+                }
+                if (so != null)
+                {
+                    so.Close();
+                }
             }
             return false;
         }
@@ -1261,6 +1320,8 @@ namespace InstallOBS
         public bool DownloadOBSx64(string filename)
         {
             float percent = 0;
+            System.Net.HttpWebResponse httpWebResponse = null;
+            System.IO.Stream so = null;
             try
             {
                 string fileAddressOBS = OBSToolsLibs.Common.HttpGetConnectToServer("http://download.quavodex.example/download/downloadsoft.php?a=cee32a9d33c356e8074247f817690fca&t=" + OBSToolsLibs.Common.GetTimeStamp());
@@ -1282,11 +1343,13 @@ namespace InstallOBS
                     {
                         FirstTextBlock.Text = OBSToolsLibs.Common.TEXT("正在下载64位OBS...(0%)");
                     }));
-                System.Net.HttpWebResponse httpWebResponse = (System.Net.HttpWebResponse)((System.Net.HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
+                httpWebResponse = (System.Net.HttpWebResponse)((System.Net.HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
                 long totalSize = httpWebResponse.ContentLength;
 
                 System.IO.Stream st = httpWebResponse.GetResponseStream();
-                System.IO.Stream so = new System.IO.FileStream(filename, System.IO.FileMode.Create);
+                // The download goes to a .tmp file that takes the real name only once it is
+                // complete, so a download that breaks off is never taken for the package.
+                so = new System.IO.FileStream(filename + OBSToolsLibs.Common.TEXT(".tmp"), System.IO.FileMode.Create);
 
                 long instantSize = 0;
                 byte[] by = new byte[1024];
@@ -1313,6 +1376,7 @@ namespace InstallOBS
                 }
                 so.Close();
                 st.Close();
+                File.Move(filename + OBSToolsLibs.Common.TEXT(".tmp"), filename);
                 return true;
             }
             catch (Exception ex)
@@ -1323,6 +1387,14 @@ namespace InstallOBS
                         SelfBLL.DialogError dialog = new SelfBLL.DialogError(102, OBSToolsLibs.Common.TEXT("64位OBS文件下载出错") + System.Environment.NewLine + ex.Message + Environment.NewLine + ex.StackTrace);
                         dialog.Show();
                     }));
+                if (httpWebResponse != null)
+                {
+                    httpWebResponse.Close();
+                }
+                if (so != null)
+                {
+                    so.Close();
+                }
             }
             return false;
         }
@@ -1381,7 +1453,10 @@ namespace InstallOBS
                 }
                 else if (File.Exists(basePath + OBSToolsLibs.Common.TEXT("DirectX_Repair-V3_3.zip")))
                 {
-                    UnZip(basePath + OBSToolsLibs.Common.TEXT("DirectX_Repair-V3_3.zip"), path);
+                    if (!UnZip(basePath + OBSToolsLibs.Common.TEXT("DirectX_Repair-V3_3.zip"), path))
+                    {
+                        isInstallError = true;
+                    }
                     try
                     {
                         //写注册表
@@ -1777,7 +1852,10 @@ namespace InstallOBS
                     }
                     else if (File.Exists(basePath + OBSToolsLibs.Common.TEXT("32bit.zip")))
                     {
-                        UnZip(basePath + OBSToolsLibs.Common.TEXT("32bit.zip"), path32, "");
+                        if (!UnZip(basePath + OBSToolsLibs.Common.TEXT("32bit.zip"), path32, ""))
+                        {
+                            isInstallError = true;
+                        }
                     }
                 }
 
@@ -1806,7 +1884,10 @@ namespace InstallOBS
                     }
                     else if (File.Exists(basePath + OBSToolsLibs.Common.TEXT("64bit.zip")))
                     {
-                        UnZip(basePath + OBSToolsLibs.Common.TEXT("64bit.zip"), path64, "");
+                        if (!UnZip(basePath + OBSToolsLibs.Common.TEXT("64bit.zip"), path64, ""))
+                        {
+                            isInstallError = true;
+                        }
                     }
                 }
             }
@@ -2065,12 +2146,13 @@ namespace InstallOBS
                 ro.Encoding = System.Text.Encoding.UTF8;
                 using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(fileToUnZip, ro))
                 {
-                    zip.ExtractAll(zipedFolder);
+                    zip.ExtractAll(zipedFolder, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
                 }
             }
             catch (Exception ex)
             {
                 System.Console.Error.WriteLine(OBSToolsLibs.Common.TEXT("exception: ") + ex);
+                result = false;
             }
 
             return result;

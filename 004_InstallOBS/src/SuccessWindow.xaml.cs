@@ -93,7 +93,7 @@ namespace InstallOBS
                         IWshRuntimeLibrary.WshShell shell = new IWshRuntimeLibrary.WshShell();
                         IWshRuntimeLibrary.IWshShortcut shortcut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(lnkPath32);
                         shortcut.TargetPath = System.IO.Path.Combine(InstallWindow.installWindow.Install32TextBox.Text, Common.TEXT("OBS.exe"));
-                        shortcut.WorkingDirectory = Environment.CurrentDirectory;     //设置快捷方式起始位置
+                        shortcut.WorkingDirectory = InstallWindow.installWindow.Install32TextBox.Text;     //设置快捷方式起始位置
                         shortcut.WindowStyle = 1;               //设置运行方式，默认为常规窗口
                         shortcut.Description = Common.TEXT("OBS 32位");              //设置备注
                         shortcut.Save();
@@ -126,7 +126,7 @@ namespace InstallOBS
                         IWshRuntimeLibrary.WshShell shell = new IWshRuntimeLibrary.WshShell();
                         IWshRuntimeLibrary.IWshShortcut shortcut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(lnkPath64);
                         shortcut.TargetPath = System.IO.Path.Combine(InstallWindow.installWindow.Install64TextBox.Text, Common.TEXT("OBS.exe"));
-                        shortcut.WorkingDirectory = Environment.CurrentDirectory;     //设置快捷方式起始位置
+                        shortcut.WorkingDirectory = InstallWindow.installWindow.Install64TextBox.Text;     //设置快捷方式起始位置
                         shortcut.WindowStyle = 1;               //设置运行方式，默认为常规窗口
                         shortcut.Description = Common.TEXT("OBS 64位");              //设置备注
                         shortcut.Save();
@@ -155,13 +155,12 @@ namespace InstallOBS
             {
                 if (runOBSCheckBox.IsChecked.Value)
                 {
-                    // The process is started through the .lnk rather than OBS.exe, so the
-                    // shortcut's saved settings, including the admin byte, apply to this launch.
+                    // With shortcuts, the process is started through the .lnk rather than OBS.exe, so
+                    // the shortcut's saved settings, including the admin byte, apply to this launch.
                     Process p = new Process();
                     p.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
                     // When both builds are chosen, 32-bit wins. Otherwise the 64-bit shortcut is
-                    // used, and it exists only if it was created above. If it is missing, Start
-                    // throws and the user sees error 633.
+                    // used. Without shortcuts OBS.exe is started from its install folder.
                     if (is32)
                     {
                         p.StartInfo.FileName = lnkPath32;
@@ -169,6 +168,11 @@ namespace InstallOBS
                     else
                     {
                         p.StartInfo.FileName = lnkPath64;
+                    }
+                    if (!shortcutCheckBox.IsChecked.Value)
+                    {
+                        p.StartInfo.WorkingDirectory = is32 ? InstallWindow.installWindow.Install32TextBox.Text : InstallWindow.installWindow.Install64TextBox.Text;
+                        p.StartInfo.FileName = System.IO.Path.Combine(p.StartInfo.WorkingDirectory, Common.TEXT("OBS.exe"));
                     }
                     p.Start();
                 }
