@@ -75,15 +75,15 @@ namespace SelfBLL
             //获取浏览器文件地址
             RegistryKey key = Registry.ClassesRoot.OpenSubKey("http\\shell\\open\\command\\");
             String filePath = key.GetValue("").ToString();
+            key.Close();
             // The browser path is cut at the first ".exe". For the value "C:\B\b.exe" with
             // surrounding quotes, the index is 7, so +4 keeps the opening quote and +5 also keeps
             // the closing one.
             String args = filePath.Substring(0, filePath.ToLower().IndexOf(Common.TEXT(".exe")) + 4);
             if (filePath.StartsWith("\""))
                 args = filePath.Substring(0, filePath.ToLower().IndexOf(Common.TEXT(".exe")) + 5);
-            // Starts at index 1 to drop the opening quote; in the quoted example, Substring(1, 10)
-            // yields C:\B\b.exe for the existence check.
-            if (File.Exists(filePath.Substring(1, filePath.ToLower().IndexOf(Common.TEXT(".exe")) + 3)))
+            // The existence check uses that path without its quotes: C:\B\b.exe in both forms.
+            if (File.Exists(args.Trim('"')))
             {
                 Process.Start(args, "\"" + uri.AbsoluteUri + "\"");
             }
@@ -108,7 +108,10 @@ namespace SelfBLL
             p.StartInfo.RedirectStandardError = true;   //重定向错误输出
             p.StartInfo.CreateNoWindow = true;          //设置置不显示示窗口
             p.Start();   //启动程序
-            return p.StandardOutput.ReadToEnd();            //从输出流取得命令执行结果
+            String output = p.StandardOutput.ReadToEnd();            //从输出流取得命令执行结果
+            p.WaitForExit();
+            p.Close();
+            return output;
         }
 
         /// <summary>
@@ -124,9 +127,9 @@ namespace SelfBLL
         }
 
         /// <summary>
-        /// Starts the executable that sits beside this assembly, then force-kills every process
-        /// whose image name matches the current executable. The start must come first, because the
-        /// kill ends this process.
+        /// Starts the executable that sits beside this assembly, then force-kills every other
+        /// process whose image name matches the current executable. The start must come first,
+        /// because the kill ends this process.
         /// </summary>
         public static void restart() {
             String largeFile = Process.GetCurrentProcess().MainModule.FileName;
@@ -137,9 +140,9 @@ namespace SelfBLL
             String folder = path.Substring(0, path.LastIndexOf(Common.TEXT("\\")));
             String filename = path.Substring(path.LastIndexOf(Common.TEXT("\\"))).Replace(Common.TEXT("\\"), "");
             //启动新程序
-            Process.Start(Path.Combine(folder, Common.TEXT("OBSTools.exe")));
+            Process started = Process.Start(Path.Combine(folder, Common.TEXT("OBSTools.exe")));
             //关掉自己
-            RunCmd(Common.TEXT("taskkill /im ") + "\"" + largeFileArr[largeFileArr.Length - 1] + "\"" + Common.TEXT(" /f"));
+            RunCmd(Common.TEXT("taskkill /im ") + "\"" + largeFileArr[largeFileArr.Length - 1] + "\"" + Common.TEXT(" /fi \"PID ne ") + started.Id + "\"" + Common.TEXT(" /f"));
         }
 
         /// <summary>
@@ -156,6 +159,7 @@ namespace SelfBLL
                 return false;
             }
             String path = Convert.ToString(packageMachineRegistryKey.GetValue(""));
+            packageMachineRegistryKey.Close();
             if (String.IsNullOrEmpty(path) || !File.Exists(path))
             {
                 return false;
