@@ -39,9 +39,8 @@ namespace PluginInfo
                 }
 
                 // The name comes from the first top-level .dll found (no backslash in the path),
-                // with ".dll" removed. The inner break leaves only the file loop, so a later local
-                // package with a matching file overwrites the name.
-                for (int i2 = 0; i2 < serverPlugin.localPluginList.Count(); i2++)
+                // with ".dll" removed. Once named, the later local packages are not searched.
+                for (int i2 = 0; i2 < serverPlugin.localPluginList.Count() && string.IsNullOrEmpty(serverPlugin.pluginName); i2++)
                 {
                     LocalPlugin localPlugin = serverPlugin.localPluginList[i2];
                     for (int i3 = 0; i3 < localPlugin.fileList.Count(); i3++)
