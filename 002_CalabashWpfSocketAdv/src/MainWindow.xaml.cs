@@ -171,7 +171,14 @@ namespace CalabashWpfSocketAdv
             }
             else
             {
-                JObject jsonObj = JsonConvert.DeserializeObject(response) as JObject;
+                JObject jsonObj = null;
+                try
+                {
+                    jsonObj = JsonConvert.DeserializeObject(response) as JObject;
+                }
+                catch (JsonException)
+                {
+                }
                 if (jsonObj == null)
                 {
                     GeneralUtils.WriteLog(LogPath, string.Format(CalabashTools.Encrypt.TEXT(@"请求失败：{0}"), url), "INFO");
