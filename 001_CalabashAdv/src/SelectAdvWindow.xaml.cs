@@ -706,7 +706,8 @@ namespace CalabashAdv
             {
                 //解析数据
                 loginModel = LoginResultModel.ParserLoginResultData(data);
-                if (string.IsNullOrEmpty(loginModel.error))
+                // A reply that is not a login result is handled as a failed login.
+                if (loginModel != null && string.IsNullOrEmpty(loginModel.error))
                 {
                     //此处需隐藏登录窗口
                     dialog.ExitSystem();
@@ -715,6 +716,15 @@ namespace CalabashAdv
                     // The name suggests a URL, but the value returned by
                     // RequestUserInfoByLoginData is passed straight to the user info parser.
                     userInfoModel = UserInfoResultModel.ParserUserInfoReslutModel(userDetailURL);
+                    // Without the user info the dialog is shown again, so the user can retry.
+                    if (userInfoModel == null)
+                    {
+                        if (dialog.IsActive == false)
+                        {
+                            dialog.ShowDialog();
+                        }
+                        return;
+                    }
                     // unionid is overwritten from the login result and later goes into every list
                     // and tracking URL.
                     unionid = userInfoModel.unionid;
@@ -723,7 +733,7 @@ namespace CalabashAdv
                 }
                 else
                 {
-                    dialog.RefreshLoginExceptionMessage(dialog, loginModel.error_description);
+                    dialog.RefreshLoginExceptionMessage(dialog, loginModel == null ? "" : loginModel.error_description);
                     if (dialog.IsActive == false)
                     {
                         dialog.ShowDialog();
