@@ -186,11 +186,11 @@ public class CalabashAdvTests
             reply = NetworkBLL.RequestUserInfoByLoginData(login, server.Url.TrimEnd('/'), 1, "1.0.0", "adex");
             Assert.Equal("POST /v1/api/userInfo access_token=tok&client_id=adex&dev=1&client_ver=1.0.0", server.Requests[0]);
         }
-        UserInfoResultModel user = UserInfoResultModel.ParserUserInfoReslutModel(reply);
+        UserInfoResultModel user = UserInfoResultModel.ParserUserInfoResultModel(reply);
         Assert.Equal("u1", user.unionid);
         Assert.Equal("主播", user.nickname);
 
         Assert.Equal("", NetworkBLL.RequestUserInfoByLoginData(null, "http://127.0.0.1", 1, "1.0.0", "adex"));
-        Assert.Null(UserInfoResultModel.ParserUserInfoReslutModel(""));
+        Assert.Null(UserInfoResultModel.ParserUserInfoResultModel(""));
     }
 }

@@ -136,7 +136,7 @@ namespace CalabashAdv
                 // the Dispatcher; an address of another scheme gives no image and shows the error.
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)(() =>
                 {
-                    ImageQueue_OnComplate(i, url, bi);
+                    ImageQueue_OnComplete(i, url, bi);
                 }));
             }
             catch (Exception)
@@ -152,7 +152,7 @@ namespace CalabashAdv
                 {
                     Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)(() =>
                     {
-                        ImageQueue_OnComplate(i, url, null);
+                        ImageQueue_OnComplete(i, url, null);
                     }));
                 }
             }
@@ -165,17 +165,17 @@ namespace CalabashAdv
         /// <summary>
         /// 加载图片失败或成功后的回调
         /// </summary>
-        /// <param name="u">请求的url</param>
-        /// <param name="b">获得的图片</param>
-        private void ImageQueue_OnComplate(Image i, string u, BitmapImage b)
+        /// <param name="url">请求的url</param>
+        /// <param name="bitmap">获得的图片</param>
+        private void ImageQueue_OnComplete(Image i, string url, BitmapImage bitmap)
         {
-            if (b == null)
+            if (bitmap == null)
             {
                 errorImage.Visibility = Visibility.Visible;
             }
             else
             {
-                resultImage.Source = b;
+                resultImage.Source = bitmap;
                 resultImage.Visibility = Visibility.Visible;
             }
             #region 图片渐变

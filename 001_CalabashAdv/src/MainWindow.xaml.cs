@@ -319,7 +319,7 @@ namespace CalabashAdv
             ImageUtils.DownloadImageAsync(imageURL, imagePath);
 
             //判断图片是否下载下来，不然后面的就没有任何意义了
-            if (!AdvBLL.ImageExsits(imagePath))
+            if (!AdvBLL.ImageExists(imagePath))
             {
                 progressMessageBuilder.Append(string.Format(CalabashTools.Encrypt.TEXT("[{0}] : 图片下载失败.{1}"),
                     CalabashTools.DateTimeBLL.GetTimeHHMMSSByDateTime2(DateTime.Now), Environment.NewLine));

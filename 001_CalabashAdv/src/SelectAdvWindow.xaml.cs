@@ -715,7 +715,7 @@ namespace CalabashAdv
                     String userDetailURL = NetworkBLL.RequestUserInfoByLoginData(loginModel, setting.accessHost, 1, Encrypt.TEXT("1.0.0"), Encrypt.TEXT("adex"));
                     // The name suggests a URL, but the value returned by
                     // RequestUserInfoByLoginData is passed straight to the user info parser.
-                    userInfoModel = UserInfoResultModel.ParserUserInfoReslutModel(userDetailURL);
+                    userInfoModel = UserInfoResultModel.ParserUserInfoResultModel(userDetailURL);
                     // Without the user info the dialog is shown again, so the user can retry.
                     if (userInfoModel == null)
                     {
@@ -887,7 +887,7 @@ namespace CalabashAdv
             // whole file; a failed download leaves none.
             ImageUtils.DownloadImageAsync(imageURL, imageName);
 
-            if (AdvBLL.ImageExsits(imageName) == false)
+            if (AdvBLL.ImageExists(imageName) == false)
                 return Encrypt.TEXT("");
 
             return imageName;

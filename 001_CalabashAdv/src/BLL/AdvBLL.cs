@@ -112,7 +112,7 @@ namespace CalabashAdv.BLL
         /// </summary>
         /// <param name="imagePath"></param>
         /// <returns></returns>
-        public static bool ImageExsits(string imagePath)
+        public static bool ImageExists(string imagePath)
         {
             FileInfo file = new FileInfo(imagePath);
             if (file.Exists == false)
@@ -474,7 +474,7 @@ namespace CalabashAdv.BLL
 
         #endregion
 
-        #region 【Mathmatics】
+        #region 【Mathematics】
 
         /// <summary>
         /// 转换像素密度为设备无关像素密度
@@ -514,9 +514,9 @@ namespace CalabashAdv.BLL
             // input throws.
             SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider();
             //将住转换成字节数组
-            byte[] orginal = Encoding.UTF8.GetBytes(str);
+            byte[] original = Encoding.UTF8.GetBytes(str);
             //计算哈希值
-            byte[] hashBytes = sha1.ComputeHash(orginal);
+            byte[] hashBytes = sha1.ComputeHash(original);
             //释放资源
             sha1.Clear();
             ((IDisposable)sha1).Dispose();

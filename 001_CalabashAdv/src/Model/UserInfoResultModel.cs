@@ -20,7 +20,7 @@ namespace CalabashAdv.Model
         /// Returns null for empty input or non-object JSON. All seven keys must be present, because
         /// each one is read with ToString.
         /// </summary>
-        public static UserInfoResultModel ParserUserInfoReslutModel(string data)
+        public static UserInfoResultModel ParserUserInfoResultModel(string data)
         {
             if (string.IsNullOrEmpty(data)) return null;
 
