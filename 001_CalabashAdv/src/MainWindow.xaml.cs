@@ -1,4 +1,5 @@
 using CalabashAdv.BLL;
+using CalabashAdv.Conf;
 using CalabashAdv.Model;
 using CalabashAdv.Utils;
 using CalabashDialog;
@@ -754,7 +755,7 @@ namespace CalabashAdv
             {
                 // This custom window message carries the ad id in wParam and a playback state code
                 // in lParam. The codes are listed below.
-                if (msg == 1056)
+                if (msg == AdConfig.WM_TRACKING)
                 {
                     int id = (int)wParam;
                     int progressMessage = (int)lParam;
@@ -777,13 +778,13 @@ namespace CalabashAdv
 
                     //0：显示；1：25%；2：50%；3：75%；4：100%；-1：隐藏
 
-                    if (progressMessage == -1)
+                    if (progressMessage == AdConfig.TRACKING_STOP)
                     {
                         // The first hide for an id only records the state and sends no tracking
                         // request. A later hide sends one unless the last recorded state was 4.
                         if (lastStateDict.ContainsKey(id))
                         {
-                            if (lastStateDict[id] != 4) //最后一个状态是4的时候，表示已经发送过了，就不再发送了
+                            if (lastStateDict[id] != AdConfig.TRACKING_4Q) //最后一个状态是4的时候，表示已经发送过了，就不再发送了
                             {
                                 NetworkBLL.RequestTrackingURL(this, AdvBLL.GetRequestURLByMessage(adModel, progressMessage));
                                 lastStateDict[id] = progressMessage;
@@ -799,19 +800,19 @@ namespace CalabashAdv
                     }
                     else
                     {
-                        if (progressMessage == 1)
+                        if (progressMessage == AdConfig.TRACKING_1Q)
                         {
                             progressMessageBuilder.Append(string.Format(CalabashTools.Encrypt.TEXT("[{0}] : 图片播放进度：25%{1}"), CalabashTools.DateTimeBLL.GetTimeHHMMSSByDateTime2(DateTime.Now), Environment.NewLine));
                         }
-                        else if (progressMessage == 2)
+                        else if (progressMessage == AdConfig.TRACKING_2Q)
                         {
                             progressMessageBuilder.Append(string.Format(CalabashTools.Encrypt.TEXT("[{0}] : 图片播放进度：50%{1}"), CalabashTools.DateTimeBLL.GetTimeHHMMSSByDateTime2(DateTime.Now), Environment.NewLine));
                         }
-                        else if (progressMessage == 3)
+                        else if (progressMessage == AdConfig.TRACKING_3Q)
                         {
                             progressMessageBuilder.Append(string.Format(CalabashTools.Encrypt.TEXT("[{0}] : 图片播放进度：75%{1}"), CalabashTools.DateTimeBLL.GetTimeHHMMSSByDateTime2(DateTime.Now), Environment.NewLine));
                         }
-                        else if (progressMessage == 4)
+                        else if (progressMessage == AdConfig.TRACKING_4Q)
                         {
                             progressMessageBuilder.Append(string.Format(CalabashTools.Encrypt.TEXT("[{0}] : 图片播放进度：100%{1}"), CalabashTools.DateTimeBLL.GetTimeHHMMSSByDateTime2(DateTime.Now), Environment.NewLine));
                         }
@@ -832,7 +833,7 @@ namespace CalabashAdv
                     }
 
                     //100%之后，恢复空图片
-                    if (progressMessage == 4)
+                    if (progressMessage == AdConfig.TRACKING_4Q)
                     {
                         // After 100% the shared memory goes back to the placeholder image, so the
                         // finished ad stops showing.

@@ -41,7 +41,7 @@ namespace CalabashAdv
                 // removals shrink the menu.
                 for (int i = menucount - 1; i >= 0; i--)
                 {
-                    SelfBLL.BLL.RemoveMenu(menuhandle, i, 1026);
+                    SelfBLL.BLL.RemoveMenu(menuhandle, i, SelfBLL.BLL.MF_BYPOSITION | SelfBLL.BLL.MF_DISABLED);
                 }
             }
             catch (Exception ex)

@@ -22,6 +22,7 @@ using CalabashTools;
 using CalabashShare;
 
 using CalabashAdv.BLL;
+using CalabashAdv.Conf;
 using CalabashAdv.Model;
 
 #endregion
@@ -1299,7 +1300,7 @@ namespace CalabashAdv
                 // Window message 1056 carries a play-state report from the broadcast app: wParam
                 // is the ad's obsPlayId and lParam is the new state. Any other message passes
                 // through untouched, and handled is never set.
-                if (msg == 1056)
+                if (msg == AdConfig.WM_TRACKING)
                 {
                     int contentId = (int)wParam;
                     int newState = (int)lParam;
@@ -1322,11 +1323,11 @@ namespace CalabashAdv
                     // every play. The first -1 for an id is only recorded and sends no tracking
                     // request. A later -1 sends the stop tracking request only while the stored state
                     // is not 4.
-                    if (newState == -1)//开始播放，同一图片只执行一次，后订阅的都失效了
+                    if (newState == AdConfig.TRACKING_STOP)//开始播放，同一图片只执行一次，后订阅的都失效了
                     {
                         if (lastStateDict.ContainsKey(contentId))
                         {
-                            if (lastStateDict[contentId] != 4)
+                            if (lastStateDict[contentId] != AdConfig.TRACKING_4Q)
                             {
                                 String requestURLString = AdvBLL.GetRequestURLByMessage(model, newState);
                                 NetworkBLL.RequestTrackingURL(requestURLString);//请求开始播放
@@ -1351,7 +1352,7 @@ namespace CalabashAdv
 
                     // State 4 clears the shared image back to default.png, so the broadcast app
                     // stops showing the finished ad.
-                    if (newState == 4)
+                    if (newState == AdConfig.TRACKING_4Q)
                     {
                         ChangeEmptyImage2ShareMemory();
                     }
