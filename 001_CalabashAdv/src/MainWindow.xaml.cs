@@ -96,13 +96,13 @@ namespace CalabashAdv
             InitializeComponent();
             // The first argument is the process id and the second is the scene GUID. int.Parse
             // throws on a non-numeric first argument.
-            if (args.Count() > 0 && args[0] != null && !string.IsNullOrEmpty(args[0].ToString()))
+            if (args.Count() > 0 && args[0] != null && !string.IsNullOrEmpty(args[0]))
             {
-                obsPid = int.Parse(args[0].ToString());
+                obsPid = int.Parse(args[0]);
             }
-            if (args.Count() > 1 && args[1] != null && !string.IsNullOrEmpty(args[1].ToString()))
+            if (args.Count() > 1 && args[1] != null && !string.IsNullOrEmpty(args[1]))
             {
-                sceneGuid = args[1].ToString();
+                sceneGuid = args[1];
             }
             ChangeEmptyImage2ShareMemory();
         }
@@ -547,7 +547,7 @@ namespace CalabashAdv
                 XmlElement xe = (XmlElement)xn;
                 // Restores the '&' characters that were masked in getXmlDocument. Any text field
                 // read without this replace keeps the marker.
-                adModel.AdId = Regex.Replace(xe.GetAttribute(CalabashTools.Encrypt.TEXT("id")).ToString(), CalabashTools.Encrypt.TEXT("#And#"), CalabashTools.Encrypt.TEXT("&"));//添加节点属性值
+                adModel.AdId = Regex.Replace(xe.GetAttribute(CalabashTools.Encrypt.TEXT("id")), CalabashTools.Encrypt.TEXT("#And#"), CalabashTools.Encrypt.TEXT("&"));//添加节点属性值
                 XmlNodeList nodeList = xe.ChildNodes;//获取其所有的子“节点”
                 if (adModel.InLineModel == null)
                 {
@@ -616,14 +616,14 @@ namespace CalabashAdv
                                     XmlElement xex = xxn as XmlElement;
                                     // TryParse leaves width or height at 0 when the attribute is
                                     // missing or not numeric.
-                                    int.TryParse(xex.GetAttribute(CalabashTools.Encrypt.TEXT("width")).ToString(), out width);
-                                    int.TryParse(xex.GetAttribute(CalabashTools.Encrypt.TEXT("height")).ToString(), out height);
+                                    int.TryParse(xex.GetAttribute(CalabashTools.Encrypt.TEXT("width")), out width);
+                                    int.TryParse(xex.GetAttribute(CalabashTools.Encrypt.TEXT("height")), out height);
                                     mediaFile.Width = width;
                                     mediaFile.Height = height;
-                                    mediaFile.Type = xex.GetAttribute(CalabashTools.Encrypt.TEXT("type")).ToString();
+                                    mediaFile.Type = xex.GetAttribute(CalabashTools.Encrypt.TEXT("type"));
                                     mediaFile.Value = Regex.Replace(xex.InnerText.Trim(), CalabashTools.Encrypt.TEXT("#And#"), CalabashTools.Encrypt.TEXT("&"));
                                     //position="41.041666666666671,36.111111111111114;80.5,67.592592592592595"
-                                    string position = xex.GetAttribute(CalabashTools.Encrypt.TEXT("position")).ToString();
+                                    string position = xex.GetAttribute(CalabashTools.Encrypt.TEXT("position"));
                                     // Position holds two corner points, each as "x,y", joined by
                                     // ';'. Splitting on both separators gives exactly four parts.
                                     // Any other count leaves all four coordinates at their
@@ -663,7 +663,7 @@ namespace CalabashAdv
                             {
                                 AdvModel.InLine.Creative.Linear.Tracking tracking = new AdvModel.InLine.Creative.Linear.Tracking();
                                 XmlElement xex = xxn as XmlElement;
-                                tracking.EventFlag = xex.GetAttribute(CalabashTools.Encrypt.TEXT("event")).ToString();
+                                tracking.EventFlag = xex.GetAttribute(CalabashTools.Encrypt.TEXT("event"));
                                 tracking.Value = Regex.Replace(xex.InnerText.Trim(), CalabashTools.Encrypt.TEXT("#And#"), CalabashTools.Encrypt.TEXT("&"));
                                 creative.linear.trackings.Add(tracking);
                             }

@@ -86,10 +86,10 @@ namespace CalabashAdv
 
             // args[0] is the broadcast process id and args[1] is the scene guid. Int32.Parse
             // throws on a non-numeric pid.
-            if (args.Length > 0 && args[0] != null && !string.IsNullOrEmpty(args[0].ToString()))
-                obsPid = Int32.Parse(args[0].ToString());
-            if (args.Length > 1 && args[1] != null && !string.IsNullOrEmpty(args[1].ToString()))
-                sceneGuid = args[1].ToString();
+            if (args.Length > 0 && args[0] != null && !string.IsNullOrEmpty(args[0]))
+                obsPid = Int32.Parse(args[0]);
+            if (args.Length > 1 && args[1] != null && !string.IsNullOrEmpty(args[1]))
+                sceneGuid = args[1];
 
             readSettings();
 
@@ -362,8 +362,7 @@ namespace CalabashAdv
                 //设置托盘的各个属性
                 notifyIcon = new System.Windows.Forms.NotifyIcon();
                 notifyIcon.Text = Setting.GetProductInfo();
-                Stream s = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(Encrypt.TEXT("CalabashAdv.logo.ico"));
-                using (s)
+                using (Stream s = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(Encrypt.TEXT("CalabashAdv.logo.ico")))
                 {
                     notifyIcon.Icon = new System.Drawing.Icon(s);
                 }
@@ -425,8 +424,8 @@ namespace CalabashAdv
                     notifyMenu.WindowStartupLocation = WindowStartupLocation.Manual;
                     // The menu is anchored just under the settings button, offset by fixed pixel
                     // amounts converted to DIPs.
-                    notifyMenu.Top = SettingListButton.Height + (Double)selectWindow.Top + selectWindow.BorderThickness.Top + AdvBLL.ConvertPixelsToDIPixels(-2);
-                    notifyMenu.Left = (Double)selectWindow.Left + selectWindow.Width - SettingListButton.Margin.Right - SettingListButton.Width - selectWindow.BorderThickness.Left - AdvBLL.ConvertPixelsToDIPixels(28);
+                    notifyMenu.Top = SettingListButton.Height + selectWindow.Top + selectWindow.BorderThickness.Top + AdvBLL.ConvertPixelsToDIPixels(-2);
+                    notifyMenu.Left = selectWindow.Left + selectWindow.Width - SettingListButton.Margin.Right - SettingListButton.Width - selectWindow.BorderThickness.Left - AdvBLL.ConvertPixelsToDIPixels(28);
                 }
                 notifyMenu.Show();
             }
@@ -597,9 +596,7 @@ namespace CalabashAdv
             using (BinaryReader reader = new BinaryReader(File.Open(imagePath, System.IO.FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))//建立读取二进制文件流对象
             {
                 System.IO.FileInfo file = new System.IO.FileInfo(imagePath);
-                int count = (int)file.Length;
-                byte[] data = new byte[count];
-                data = reader.ReadBytes((int)file.Length);
+                byte[] data = reader.ReadBytes((int)file.Length);
                 reader.Dispose();
                 reader.Close();
 
@@ -908,7 +905,7 @@ namespace CalabashAdv
 
             // seconds stays 0 when there is no creative or linear block. The lines that follow
             // still index creatives[0] directly, however.
-            Double seconds = 0;
+            int seconds = 0;
             if (adModel.InLineModel != null)
                 if (adModel.InLineModel.creatives.Count > 0)
                     if (adModel.InLineModel.creatives[0].linear != null)
@@ -943,7 +940,7 @@ namespace CalabashAdv
                 cacheList.Add(imageModel);
             }
 
-            imageModel.seconds = (int)seconds;
+            imageModel.seconds = seconds;
             imageModel.modelFlag = adModel.obsPlayId;//对应的视频帧的id标记
 
             ChangeImage2ShareMemory(imageModel);
@@ -987,39 +984,37 @@ namespace CalabashAdv
         {
             String hostURL = string.Format(Encrypt.TEXT("{0}/{1}"), setting.requestListHost, Encrypt.TEXT("www/delivery/zinfo.php"));
             //location 和类型
-            String bannerIdStr = "";
-            String bannerName = "";
+            String requestURLString = "";
+            String zoneName = "";
 
             {
-                // With an empty combo box, bannerIdStr stays empty: nothing is requested and the
-                // list already loaded is kept.
+                // With an empty combo box, requestURLString stays empty: nothing is requested and
+                // the list already loaded is kept.
                 if (ShowPosition_ComboBox.Items.Count > 0)
                 {
                     ComboBoxItem comboBoxItem = (ComboBoxItem)ShowPosition_ComboBox.SelectedItem;
-                    bannerName = comboBoxItem.Content.ToString();
-                    if (bannerName.Equals(Encrypt.TEXT("全部")))
+                    zoneName = comboBoxItem.Content.ToString();
+                    if (zoneName.Equals(Encrypt.TEXT("全部")))
                     {
-                        bannerIdStr = string.Format(Encrypt.TEXT("{0}?mediaid=3&bannerType=image_overlay"), hostURL);
+                        requestURLString = string.Format(Encrypt.TEXT("{0}?mediaid=3&bannerType=image_overlay"), hostURL);
                     }
                     else
                     {
-                        String zoneId1 = "";
+                        String zoneId = "";
                         // The zone is matched by display name. If several zones share a name, the
-                        // last match wins. If none match, zoneId1 stays empty.
+                        // last match wins. If none match, zoneId stays empty.
                         foreach (PositionShowModel.Zone zone in positionShowModel.zones)
                         {
-                            if (zone.zoneName.Equals(bannerName))
+                            if (zone.zoneName.Equals(zoneName))
                             {
-                                zoneId1 = zone.zoneId;
+                                zoneId = zone.zoneId;
                             }
                         }
-                        bannerIdStr = string.Format(Encrypt.TEXT("{0}?mediaid=3&bannerType=image_overlay&zones={1}={2}"), hostURL, bannerName, zoneId1);
+                        requestURLString = string.Format(Encrypt.TEXT("{0}?mediaid=3&bannerType=image_overlay&zones={1}={2}"), hostURL, zoneName, zoneId);
                     }
                 }
             }
 
-
-            String requestURLString = bannerIdStr;
             if (string.IsNullOrEmpty(requestURLString))
                 return false;
 
@@ -1029,7 +1024,7 @@ namespace CalabashAdv
             advListModel = AdvListModel.Generate(jsonData);
             // Only code 100 counts as success. advListModel is replaced even on failure, and
             // LoadLeftListByPage then returns early when its data is null.
-            return (advListModel == null || advListModel.code != 100) ? false : true;
+            return advListModel != null && advListModel.code == 100;
         }
 
         /// <summary>
@@ -1089,8 +1084,7 @@ namespace CalabashAdv
                 imageLoading1.Margin = new System.Windows.Thickness(0, 0, 10, 0);
                 imageLoading1.Height = 60;
                 imageLoading1.Width = 80;
-                String filename = model.filename;
-                imageLoading1.Go(filename);//根据不同的URL，显示这里
+                imageLoading1.Go(model.filename);//根据不同的URL，显示这里
                 imageLoading1.IsHitTestVisible = true;
                 StackPanel stackPanel1 = new StackPanel();
                 stackPanel1.Margin = new System.Windows.Thickness(0, 0, 0, 0);
@@ -1178,7 +1172,7 @@ namespace CalabashAdv
                 }
                 else
                 {
-                    textBlock6.Text = Encrypt.TEXT("￥") + model.price.ToString();
+                    textBlock6.Text = Encrypt.TEXT("￥") + model.price;
                     textBlock5.Visibility = Visibility.Visible;
                     textBlock6.Visibility = Visibility.Visible;
                 }
@@ -1226,7 +1220,7 @@ namespace CalabashAdv
         /// </summary>
         private int GetLeftPageTotalMaxPage()
         {
-            int ret = (int)(advListModel.data.Count / LeftListSize);
+            int ret = advListModel.data.Count / LeftListSize;
             if (advListModel.data.Count > 0 && (advListModel.data.Count % LeftListSize) != 0)
             {
                 ret += 1;

@@ -37,8 +37,7 @@ namespace CalabashAdv.BLL
                 {
                     // A null window handle makes GetDC return the device context of the whole
                     // screen.
-                    IntPtr screenDC = IntPtr.Zero;
-                    HandleRef desktopHWND = new HandleRef(null, screenDC);
+                    HandleRef desktopHWND = new HandleRef(null, IntPtr.Zero);
                     HandleRef hDC = new HandleRef(null, GetDC(desktopHWND));
                     _dpi = GetDeviceCaps(hDC, 88);
                     // Every GetDC must be paired with ReleaseDC, or the device context is never
@@ -195,12 +194,12 @@ namespace CalabashAdv.BLL
             // KeyNotFoundException at the lookup below. Each key maps to a VAST event name, e.g.
             // TRACKING_2Q to "midpoint".
             Dictionary<int, string> maps = new Dictionary<int, string>();
-            maps.Add((int)AdConfig.TRACKING_START, Encrypt.TEXT("start"));
-            maps.Add((int)AdConfig.TRACKING_1Q, Encrypt.TEXT("firstQuartile"));
-            maps.Add((int)AdConfig.TRACKING_2Q, Encrypt.TEXT("midpoint"));
-            maps.Add((int)AdConfig.TRACKING_3Q, Encrypt.TEXT("thirdQuartile"));
-            maps.Add((int)AdConfig.TRACKING_4Q, Encrypt.TEXT("complete"));
-            maps.Add((int)AdConfig.TRACKING_STOP, Encrypt.TEXT("stop"));
+            maps.Add(AdConfig.TRACKING_START, Encrypt.TEXT("start"));
+            maps.Add(AdConfig.TRACKING_1Q, Encrypt.TEXT("firstQuartile"));
+            maps.Add(AdConfig.TRACKING_2Q, Encrypt.TEXT("midpoint"));
+            maps.Add(AdConfig.TRACKING_3Q, Encrypt.TEXT("thirdQuartile"));
+            maps.Add(AdConfig.TRACKING_4Q, Encrypt.TEXT("complete"));
+            maps.Add(AdConfig.TRACKING_STOP, Encrypt.TEXT("stop"));
             foreach (AdvModel.InLine.Creative.Linear.Tracking trackObject in model.InLineModel.creatives[0].linear.trackings)
             {
                 // The first tracking whose event attribute matches exactly is returned.
@@ -331,7 +330,7 @@ namespace CalabashAdv.BLL
                 AdvModel advModel = new AdvModel();
                 XmlElement objectel = (XmlElement)objectnode;
                 // The "#And#" placeholders written by ParseXmlDocument are turned back into '&'.
-                advModel.AdId = Regex.Replace(objectel.GetAttribute(Encrypt.TEXT("id")).ToString(), Encrypt.TEXT("#And#"), Encrypt.TEXT("&"));
+                advModel.AdId = Regex.Replace(objectel.GetAttribute(Encrypt.TEXT("id")), Encrypt.TEXT("#And#"), Encrypt.TEXT("&"));
 
                 XmlNodeList children = objectel.ChildNodes;
                 if (advModel.InLineModel == null)
@@ -395,13 +394,13 @@ namespace CalabashAdv.BLL
                                     int height = 0;
                                     XmlElement mediael = mediafile as XmlElement;
                                     // A missing or non-numeric width or height becomes 0.
-                                    int.TryParse(mediael.GetAttribute(Encrypt.TEXT("width")).ToString(), out width);
-                                    int.TryParse(mediael.GetAttribute(Encrypt.TEXT("height")).ToString(), out height);
+                                    int.TryParse(mediael.GetAttribute(Encrypt.TEXT("width")), out width);
+                                    int.TryParse(mediael.GetAttribute(Encrypt.TEXT("height")), out height);
                                     mediafileModel.Width = width;
                                     mediafileModel.Height = height;
-                                    mediafileModel.Type = mediael.GetAttribute(Encrypt.TEXT("type")).ToString();
+                                    mediafileModel.Type = mediael.GetAttribute(Encrypt.TEXT("type"));
                                     mediafileModel.Value = Regex.Replace(mediael.InnerText.Trim(), Encrypt.TEXT("#And#"), Encrypt.TEXT("&"));
-                                    string position = mediael.GetAttribute(Encrypt.TEXT("position")).ToString();
+                                    string position = mediael.GetAttribute(Encrypt.TEXT("position"));
                                     // position holds four numbers separated by ',' or ';', e.g.
                                     // "10,20;110,220" gives LeftX 10, LeftY 20, RightX 110 and
                                     // RightY 220. Any other count, including an absent attribute,
@@ -437,7 +436,7 @@ namespace CalabashAdv.BLL
                             {
                                 AdvModel.InLine.Creative.Linear.Tracking track = new AdvModel.InLine.Creative.Linear.Tracking();
                                 XmlElement hse = https as XmlElement;
-                                track.EventFlag = hse.GetAttribute(Encrypt.TEXT("event")).ToString();
+                                track.EventFlag = hse.GetAttribute(Encrypt.TEXT("event"));
                                 // Tracking URLs get '&' restored, since their query strings depend
                                 // on it.
                                 track.Value = Regex.Replace(hse.InnerText.Trim(), Encrypt.TEXT("#And#"), Encrypt.TEXT("&"));
@@ -486,7 +485,7 @@ namespace CalabashAdv.BLL
         {
             // One device-independent pixel is 1/96 inch. For example, 300 pixels at 144 DPI gives
             // 300 * 96 / 144 = 200.
-            return ((double)pixels) * 96 / DPI;
+            return pixels * 96 / DPI;
         }
 
         /// <summary>
@@ -519,7 +518,7 @@ namespace CalabashAdv.BLL
             byte[] hashBytes = sha1.ComputeHash(original);
             //释放资源
             sha1.Clear();
-            ((IDisposable)sha1).Dispose();
+            sha1.Dispose();
             //返回Base64编码的哈希值
             return Convert.ToBase64String(hashBytes);
         }

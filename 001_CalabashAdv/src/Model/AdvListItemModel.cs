@@ -100,9 +100,7 @@ namespace CalabashAdv.Model
             {
                 JsonSerializer serializer = new JsonSerializer();
                 StringReader sr = new StringReader(json);
-                object o = serializer.Deserialize(new JsonTextReader(sr), typeof(AdvListItemModel));
-
-                AdvListItemModel model = o as AdvListItemModel;
+                AdvListItemModel model = serializer.Deserialize(new JsonTextReader(sr), typeof(AdvListItemModel)) as AdvListItemModel;
 
                 if(model != null)
                 {

@@ -24,9 +24,7 @@ namespace CalabashAdv.Model
             {
                 JsonSerializer serializer = new JsonSerializer();
                 StringReader sr = new StringReader(json);
-                object o = serializer.Deserialize(new JsonTextReader(sr), typeof(AdvListModel));
-
-                AdvListModel model = o as AdvListModel;
+                AdvListModel model = serializer.Deserialize(new JsonTextReader(sr), typeof(AdvListModel)) as AdvListModel;
 
                 if (model != null)
                 {
