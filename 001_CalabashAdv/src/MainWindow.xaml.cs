@@ -131,7 +131,7 @@ namespace CalabashAdv
         {
             AdvModel adModel = null;
             BackgroundWorker bw = new BackgroundWorker();
-            bw.DoWork += (e1, v1) =>
+            bw.DoWork += (o, workArgs) =>
             {
                 // Invoke is synchronous, so the text box is read on the UI thread before the
                 // worker goes on. The return inside this lambda only leaves the lambda, which is
@@ -171,22 +171,22 @@ namespace CalabashAdv
 
                 //解析XML（主要是获取图片地址）
                 bool parserResult = parserXML(ref adModel);
-                v1.Result = parserResult;
+                workArgs.Result = parserResult;
             };
 
             //完成后的事件
-            bw.RunWorkerCompleted += (e2, v2) =>
+            bw.RunWorkerCompleted += (o, completedArgs) =>
             {
                 // A missing address, a failed download or a failed parse was already reported, and
                 // an exception is reported here: none of them shows the image or reaches 100%.
-                if (v2.Error != null)
+                if (completedArgs.Error != null)
                 {
                     progressMessageBuilder.Append(string.Format(CalabashTools.Encrypt.TEXT("[{0}] : XML 文件解析出错.请查检后重试.{1}"),
                         CalabashTools.DateTimeBLL.GetTimeHHMMSSByDateTime2(DateTime.Now), Environment.NewLine));
                     refreshProgressMessageView();
-                    CalabashTools.Log.Write(v2.Error, CalabashTools.Log.LogType.Error);
+                    CalabashTools.Log.Write(completedArgs.Error, CalabashTools.Log.LogType.Error);
                 }
-                if (v2.Error != null || !true.Equals(v2.Result))
+                if (completedArgs.Error != null || !true.Equals(completedArgs.Result))
                 {
                     return;
                 }
@@ -451,7 +451,7 @@ namespace CalabashAdv
         public void ChangeEmptyImage2ShareMemory()
         {
             BackgroundWorker bw = new BackgroundWorker();
-            bw.DoWork += (e1, v1) =>
+            bw.DoWork += (o, workArgs) =>
             {
                 if (bitmapShareMemory == null)
                 {
@@ -541,14 +541,14 @@ namespace CalabashAdv
             XmlNode root = document.SelectSingleNode(CalabashTools.Encrypt.TEXT("VAST"));
             XmlNodeList vastNodeList = root.ChildNodes;
             List<AdvModel> adModelList = new List<AdvModel>();
-            foreach (XmlNode xn in vastNodeList)
+            foreach (XmlNode adNode in vastNodeList)
             {
                 AdvModel adModel = new AdvModel();
-                XmlElement xe = (XmlElement)xn;
+                XmlElement adElement = (XmlElement)adNode;
                 // Restores the '&' characters that were masked in getXmlDocument. Any text field
                 // read without this replace keeps the marker.
-                adModel.AdId = Regex.Replace(xe.GetAttribute(CalabashTools.Encrypt.TEXT("id")), CalabashTools.Encrypt.TEXT("#And#"), CalabashTools.Encrypt.TEXT("&"));//添加节点属性值
-                XmlNodeList nodeList = xe.ChildNodes;//获取其所有的子“节点”
+                adModel.AdId = Regex.Replace(adElement.GetAttribute(CalabashTools.Encrypt.TEXT("id")), CalabashTools.Encrypt.TEXT("#And#"), CalabashTools.Encrypt.TEXT("&"));//添加节点属性值
+                XmlNodeList nodeList = adElement.ChildNodes;//获取其所有的子“节点”
                 if (adModel.InLineModel == null)
                 {
                     adModel.InLineModel = new AdvModel.InLine();
@@ -565,26 +565,26 @@ namespace CalabashAdv
                 XmlNode descriptionNode = inlineNode.SelectSingleNode(CalabashTools.Encrypt.TEXT("Description"));
                 adModel.InLineModel.Description = Regex.Replace(descriptionNode.InnerText.Trim(), CalabashTools.Encrypt.TEXT("#And#"), CalabashTools.Encrypt.TEXT("&"));
 
-                XmlNode ImpressionNode = inlineNode.SelectSingleNode(CalabashTools.Encrypt.TEXT("Impression"));
-                adModel.InLineModel.Impression = Regex.Replace(ImpressionNode.InnerText.Trim(), CalabashTools.Encrypt.TEXT("#And#"), CalabashTools.Encrypt.TEXT("&"));
+                XmlNode impressionNode = inlineNode.SelectSingleNode(CalabashTools.Encrypt.TEXT("Impression"));
+                adModel.InLineModel.Impression = Regex.Replace(impressionNode.InnerText.Trim(), CalabashTools.Encrypt.TEXT("#And#"), CalabashTools.Encrypt.TEXT("&"));
 
                 XmlNodeList creativesNodeList = inlineNode.SelectSingleNode(CalabashTools.Encrypt.TEXT("Creatives")).ChildNodes;
-                foreach (XmlNode xNode in creativesNodeList)
+                foreach (XmlNode creativeNode in creativesNodeList)
                 {
                     AdvModel.InLine.Creative creative = new AdvModel.InLine.Creative();
                     // A creative without a Linear child is never added, so creatives holds only
                     // linear ones.
-                    XmlNode creativeNode = xNode.SelectSingleNode(CalabashTools.Encrypt.TEXT("Linear"));
-                    if (creativeNode != null)
+                    XmlNode linearNode = creativeNode.SelectSingleNode(CalabashTools.Encrypt.TEXT("Linear"));
+                    if (linearNode != null)
                     {
                         creative.linear = new AdvModel.InLine.Creative.Linear();
 
                         //解析视频时长
-                        string durationString = creativeNode.SelectSingleNode(CalabashTools.Encrypt.TEXT("Duration")).InnerText.Trim();
+                        string durationString = linearNode.SelectSingleNode(CalabashTools.Encrypt.TEXT("Duration")).InnerText.Trim();
                         creative.linear.Duration = AdvBLL.ParserDurationSecond(durationString);
 
                         //解析VideoClicks
-                        XmlNode videoClicksNode = creativeNode.SelectSingleNode(CalabashTools.Encrypt.TEXT("VideoClicks"));
+                        XmlNode videoClicksNode = linearNode.SelectSingleNode(CalabashTools.Encrypt.TEXT("VideoClicks"));
                         if (videoClicksNode != null)
                         {
                             XmlNode clickThroughNode = videoClicksNode.SelectSingleNode(CalabashTools.Encrypt.TEXT("ClickThrough"));
@@ -603,27 +603,27 @@ namespace CalabashAdv
                         }
 
                         //解析MediaFiles
-                        XmlNode mediaFilesNode = creativeNode.SelectSingleNode(CalabashTools.Encrypt.TEXT("MediaFiles"));
+                        XmlNode mediaFilesNode = linearNode.SelectSingleNode(CalabashTools.Encrypt.TEXT("MediaFiles"));
                         if (mediaFilesNode != null)
                         {
                             XmlNodeList mediaFilesListNode = mediaFilesNode.ChildNodes;
-                            foreach (XmlNode xxn in mediaFilesListNode)
+                            foreach (XmlNode mediaFileNode in mediaFilesListNode)
                             {
-                                if (xxn != null)
+                                if (mediaFileNode != null)
                                 {
                                     AdvModel.InLine.Creative.Linear.MediaFile mediaFile = new AdvModel.InLine.Creative.Linear.MediaFile();
                                     int width = 0, height = 0;
-                                    XmlElement xex = xxn as XmlElement;
+                                    XmlElement mediaFileElement = mediaFileNode as XmlElement;
                                     // TryParse leaves width or height at 0 when the attribute is
                                     // missing or not numeric.
-                                    int.TryParse(xex.GetAttribute(CalabashTools.Encrypt.TEXT("width")), out width);
-                                    int.TryParse(xex.GetAttribute(CalabashTools.Encrypt.TEXT("height")), out height);
+                                    int.TryParse(mediaFileElement.GetAttribute(CalabashTools.Encrypt.TEXT("width")), out width);
+                                    int.TryParse(mediaFileElement.GetAttribute(CalabashTools.Encrypt.TEXT("height")), out height);
                                     mediaFile.Width = width;
                                     mediaFile.Height = height;
-                                    mediaFile.Type = xex.GetAttribute(CalabashTools.Encrypt.TEXT("type"));
-                                    mediaFile.Value = Regex.Replace(xex.InnerText.Trim(), CalabashTools.Encrypt.TEXT("#And#"), CalabashTools.Encrypt.TEXT("&"));
+                                    mediaFile.Type = mediaFileElement.GetAttribute(CalabashTools.Encrypt.TEXT("type"));
+                                    mediaFile.Value = Regex.Replace(mediaFileElement.InnerText.Trim(), CalabashTools.Encrypt.TEXT("#And#"), CalabashTools.Encrypt.TEXT("&"));
                                     //position="41.041666666666671,36.111111111111114;80.5,67.592592592592595"
-                                    string position = xex.GetAttribute(CalabashTools.Encrypt.TEXT("position"));
+                                    string position = mediaFileElement.GetAttribute(CalabashTools.Encrypt.TEXT("position"));
                                     // Position holds two corner points, each as "x,y", joined by
                                     // ';'. Splitting on both separators gives exactly four parts.
                                     // Any other count leaves all four coordinates at their
@@ -655,16 +655,16 @@ namespace CalabashAdv
                         }
 
                         //解析TrackingEvents
-                        XmlNode trackingEventsNode = creativeNode.SelectSingleNode(CalabashTools.Encrypt.TEXT("TrackingEvents"));
+                        XmlNode trackingEventsNode = linearNode.SelectSingleNode(CalabashTools.Encrypt.TEXT("TrackingEvents"));
                         if (trackingEventsNode != null)
                         {
                             XmlNodeList trackingListNode = trackingEventsNode.ChildNodes;
-                            foreach (XmlNode xxn in trackingListNode)
+                            foreach (XmlNode trackingNode in trackingListNode)
                             {
                                 AdvModel.InLine.Creative.Linear.Tracking tracking = new AdvModel.InLine.Creative.Linear.Tracking();
-                                XmlElement xex = xxn as XmlElement;
-                                tracking.EventFlag = xex.GetAttribute(CalabashTools.Encrypt.TEXT("event"));
-                                tracking.Value = Regex.Replace(xex.InnerText.Trim(), CalabashTools.Encrypt.TEXT("#And#"), CalabashTools.Encrypt.TEXT("&"));
+                                XmlElement trackingElement = trackingNode as XmlElement;
+                                tracking.EventFlag = trackingElement.GetAttribute(CalabashTools.Encrypt.TEXT("event"));
+                                tracking.Value = Regex.Replace(trackingElement.InnerText.Trim(), CalabashTools.Encrypt.TEXT("#And#"), CalabashTools.Encrypt.TEXT("&"));
                                 creative.linear.trackings.Add(tracking);
                             }
                         }

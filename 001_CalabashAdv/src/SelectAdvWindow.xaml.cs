@@ -110,13 +110,13 @@ namespace CalabashAdv
             LeftListViewItemStackPanel.Visibility = Visibility.Collapsed;
             LeftListViewItemStackPanel.Children.Clear();
             BackgroundWorker backgroundWorker = new BackgroundWorker();
-            backgroundWorker.DoWork += (e1, v1) =>
+            backgroundWorker.DoWork += (o, workArgs) =>
             {
                 QueryAdvListFromNet();
             };
             // RunWorkerCompleted is raised on the UI thread, so the left list can be built from
             // here.
-            backgroundWorker.RunWorkerCompleted += (e1, v1) =>
+            backgroundWorker.RunWorkerCompleted += (o, completedArgs) =>
             {
                 if (advListModel != null)
                 {
@@ -447,35 +447,35 @@ namespace CalabashAdv
             {
                 //位置
                 ShowPosition_ComboBox.Items.Clear();
-                ComboBoxItem comboBoxItem1 = new ComboBoxItem();
-                comboBoxItem1.Content = Encrypt.TEXT("全部");
-                ShowPosition_ComboBox.Items.Add(comboBoxItem1);
+                ComboBoxItem allZonesItem = new ComboBoxItem();
+                allZonesItem.Content = Encrypt.TEXT("全部");
+                ShowPosition_ComboBox.Items.Add(allZonesItem);
                 foreach (PositionShowModel.Zone zone in positionShowModel.zones)
                 {
-                    ComboBoxItem comboBoxItem2 = new ComboBoxItem();
-                    comboBoxItem2.Content = zone.zoneName;
-                    comboBoxItem2.Tag = zone.zoneId;
-                    ShowPosition_ComboBox.Items.Add(comboBoxItem2);
+                    ComboBoxItem zoneItem = new ComboBoxItem();
+                    zoneItem.Content = zone.zoneName;
+                    zoneItem.Tag = zone.zoneId;
+                    ShowPosition_ComboBox.Items.Add(zoneItem);
                 }
                 ShowPosition_ComboBox.SelectedIndex = 0;
 
                 //类型
                 ShowPosition_Type_ComboBox.Items.Clear();
-                ComboBoxItem comboBoxItem3 = new ComboBoxItem();
-                comboBoxItem3.Content = Encrypt.TEXT("全部");
-                ShowPosition_Type_ComboBox.Items.Add(comboBoxItem3);
+                ComboBoxItem allTypesItem = new ComboBoxItem();
+                allTypesItem.Content = Encrypt.TEXT("全部");
+                ShowPosition_Type_ComboBox.Items.Add(allTypesItem);
                 foreach (string bannerType in positionShowModel.bannerTypes)
                 {
-                    ComboBoxItem comboBoxItem4 = new ComboBoxItem();
+                    ComboBoxItem bannerTypeItem = new ComboBoxItem();
                     if (imageTypes.ContainsKey(bannerType))
                     {
-                        comboBoxItem4.Content = imageTypes[bannerType];
+                        bannerTypeItem.Content = imageTypes[bannerType];
                     }
                     else
                     {
-                        comboBoxItem4.Content = bannerType;
+                        bannerTypeItem.Content = bannerType;
                     }
-                    ShowPosition_Type_ComboBox.Items.Add(comboBoxItem4);
+                    ShowPosition_Type_ComboBox.Items.Add(bannerTypeItem);
                 }
                 ShowPosition_Type_ComboBox.SelectedIndex = 0;
             }));
@@ -523,16 +523,16 @@ namespace CalabashAdv
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
             {
                 DisplayImageGrid.Children.Clear();
-                ImageGifView imageGifView1 = new ImageGifView();
-                imageGifView1.ImgHeight = 225;
-                imageGifView1.ImgWidth = 400;
-                imageGifView1.ImgSource = imagePath;
-                imageGifView1.LoadedBehavior = MediaState.Manual;
-                imageGifView1.Source = new Uri(imageGifView1.ImgSource, UriKind.Absolute);
-                imageGifView1.IsOncePlay = true;
-                DisplayImageGrid.Children.Add(imageGifView1);
+                ImageGifView imageGifView = new ImageGifView();
+                imageGifView.ImgHeight = 225;
+                imageGifView.ImgWidth = 400;
+                imageGifView.ImgSource = imagePath;
+                imageGifView.LoadedBehavior = MediaState.Manual;
+                imageGifView.Source = new Uri(imageGifView.ImgSource, UriKind.Absolute);
+                imageGifView.IsOncePlay = true;
+                DisplayImageGrid.Children.Add(imageGifView);
                 refreshLoadingHidden();
-                imageGifView1.Play();
+                imageGifView.Play();
             }));
         }
 
@@ -710,10 +710,8 @@ namespace CalabashAdv
                     //此处需隐藏登录窗口
                     dialog.ExitSystem();
                     //调起用户信息接口
-                    String userDetailURL = NetworkBLL.RequestUserInfoByLoginData(loginModel, setting.accessHost, 1, Encrypt.TEXT("1.0.0"), Encrypt.TEXT("adex"));
-                    // The name suggests a URL, but the value returned by
-                    // RequestUserInfoByLoginData is passed straight to the user info parser.
-                    userInfoModel = UserInfoResultModel.ParserUserInfoResultModel(userDetailURL);
+                    String userInfoData = NetworkBLL.RequestUserInfoByLoginData(loginModel, setting.accessHost, 1, Encrypt.TEXT("1.0.0"), Encrypt.TEXT("adex"));
+                    userInfoModel = UserInfoResultModel.ParserUserInfoResultModel(userInfoData);
                     // Without the user info the dialog is shown again, so the user can retry.
                     if (userInfoModel == null)
                     {
@@ -861,10 +859,10 @@ namespace CalabashAdv
         /// <param name="xmlPath">xml文件路径</param>
         private String parseXML(ref AdvModel adModel, String xmlPath, AdvListItemModel advListItemModel)
         {
-            List<AdvModel> adModelList1 = AdvBLL.ParseAdvmodels(xmlPath);
-            if (adModelList1 == null || adModelList1.Count == 0)//解析xml失败
+            List<AdvModel> parsedAdModels = AdvBLL.ParseAdvmodels(xmlPath);
+            if (parsedAdModels == null || parsedAdModels.Count == 0)//解析xml失败
                 return Encrypt.TEXT("");
-            adModel = adModelList1[0];
+            adModel = parsedAdModels[0];
 
             // Each parsed ad is appended without a duplicate check. Repeated parses of the same id
             // add entries, and GetAdModelById decides which one wins.
@@ -1064,141 +1062,141 @@ namespace CalabashAdv
                 listViewItem.IsHitTestVisible = true;
                 listViewItem.Width = 320;
                 listViewItem.Cursor = Cursors.Hand;
-                listViewItem.MouseEnter += (e1, v1) =>
+                listViewItem.MouseEnter += (o, mouseArgs) =>
                 {
                     listViewItem.Background = new SolidColorBrush(Color.FromArgb(255, 239, 247, 255));
-                    v1.Handled = true;
+                    mouseArgs.Handled = true;
                 };
-                listViewItem.MouseLeave += (e1, v1) =>
+                listViewItem.MouseLeave += (o, mouseArgs) =>
                 {
                     listViewItem.Background = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
                 };
-                Grid grid1 = new Grid();
-                grid1.Margin = new System.Windows.Thickness(10, 10, 10, 10);
-                grid1.IsHitTestVisible = true;
-                grid1.Cursor = Cursors.Hand;
+                Grid itemGrid = new Grid();
+                itemGrid.Margin = new System.Windows.Thickness(10, 10, 10, 10);
+                itemGrid.IsHitTestVisible = true;
+                itemGrid.Cursor = Cursors.Hand;
 
-                WrapPanel wrapPanel1 = new WrapPanel();
-                wrapPanel1.IsHitTestVisible = true;
-                ImageLoading imageLoading1 = new ImageLoading();
-                imageLoading1.Margin = new System.Windows.Thickness(0, 0, 10, 0);
-                imageLoading1.Height = 60;
-                imageLoading1.Width = 80;
-                imageLoading1.Go(model.filename);//根据不同的URL，显示这里
-                imageLoading1.IsHitTestVisible = true;
-                StackPanel stackPanel1 = new StackPanel();
-                stackPanel1.Margin = new System.Windows.Thickness(0, 0, 0, 0);
-                stackPanel1.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
-                stackPanel1.Width = 200;
-                stackPanel1.IsHitTestVisible = true;
+                WrapPanel itemWrapPanel = new WrapPanel();
+                itemWrapPanel.IsHitTestVisible = true;
+                ImageLoading itemImageLoading = new ImageLoading();
+                itemImageLoading.Margin = new System.Windows.Thickness(0, 0, 10, 0);
+                itemImageLoading.Height = 60;
+                itemImageLoading.Width = 80;
+                itemImageLoading.Go(model.filename);//根据不同的URL，显示这里
+                itemImageLoading.IsHitTestVisible = true;
+                StackPanel textStackPanel = new StackPanel();
+                textStackPanel.Margin = new System.Windows.Thickness(0, 0, 0, 0);
+                textStackPanel.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
+                textStackPanel.Width = 200;
+                textStackPanel.IsHitTestVisible = true;
 
-                Grid grid2 = new Grid();
-                grid2.IsHitTestVisible = true;
-                TextBlock textBlock1 = new TextBlock();
-                textBlock1.TextWrapping = TextWrapping.NoWrap;
-                textBlock1.Foreground = new SolidColorBrush(Color.FromArgb(255, 56, 56, 56));
-                textBlock1.FontSize = 13.333;
-                textBlock1.Text = model.name;
-                textBlock1.FontWeight = FontWeights.Normal;
-                textBlock1.FontFamily = new FontFamily(Encrypt.TEXT("Microsoft YaHei"));
-                textBlock1.IsHitTestVisible = true;
-                WrapPanel wrapPanel2 = new WrapPanel();
-                wrapPanel2.Margin = new System.Windows.Thickness(0, 5, 0, 0);
-                wrapPanel2.VerticalAlignment = System.Windows.VerticalAlignment.Center;
-                wrapPanel2.Height = 18;
-                TextBlock textBlock2 = new TextBlock();
-                textBlock2.TextWrapping = TextWrapping.NoWrap;
-                textBlock2.Margin = new System.Windows.Thickness(0, 0, 5, 0);
-                textBlock2.Foreground = new SolidColorBrush(Color.FromArgb(255, 122, 122, 122));
-                textBlock2.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
-                textBlock2.VerticalAlignment = System.Windows.VerticalAlignment.Center;
-                textBlock2.Width = 100;
-                textBlock2.Text = Encrypt.TEXT("位置：") + model.zoneName;
-                textBlock2.FontWeight = FontWeights.Normal;
-                textBlock2.FontFamily = new FontFamily(Encrypt.TEXT("Microsoft YaHei"));
-                textBlock2.IsHitTestVisible = true;
-                TextBlock textBlock3 = new TextBlock();
-                textBlock3.TextWrapping = TextWrapping.NoWrap;
-                textBlock3.Margin = new System.Windows.Thickness(0, 0, 0, 0);
-                textBlock3.Foreground = new SolidColorBrush(Color.FromArgb(255, 122, 122, 122));
-                textBlock3.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
-                textBlock3.VerticalAlignment = System.Windows.VerticalAlignment.Center;
-                textBlock3.Text = Encrypt.TEXT("类型：") + AdvListItemModel.GetTypeString(model.format);
-                textBlock3.FontWeight = FontWeights.Normal;
-                textBlock3.FontFamily = new FontFamily(Encrypt.TEXT("Microsoft YaHei"));
-                textBlock3.IsHitTestVisible = true;
-                WrapPanel wrapPanel3 = new WrapPanel();
-                wrapPanel3.Margin = new System.Windows.Thickness(0, 5, 0, 0);
-                wrapPanel3.VerticalAlignment = System.Windows.VerticalAlignment.Center;
-                wrapPanel3.Height = 18;
-                TextBlock textBlock4 = new TextBlock();
-                textBlock4.TextWrapping = TextWrapping.NoWrap;
-                textBlock4.Margin = new System.Windows.Thickness(0, 0, 5, 0);
-                textBlock4.Foreground = new SolidColorBrush(Color.FromArgb(255, 122, 122, 122));
-                textBlock4.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
-                textBlock4.VerticalAlignment = System.Windows.VerticalAlignment.Center;
-                textBlock4.Width = 100;
-                textBlock4.Text = Encrypt.TEXT("时长：") + model.durationInt + Encrypt.TEXT("秒");
-                textBlock4.FontWeight = FontWeights.Normal;
-                textBlock4.FontFamily = new FontFamily(Encrypt.TEXT("Microsoft YaHei"));
-                textBlock4.IsHitTestVisible = true;
-                WrapPanel wrapPanel4 = new WrapPanel();
-                wrapPanel4.VerticalAlignment = System.Windows.VerticalAlignment.Top;
-                wrapPanel4.Height = 18;
-                TextBlock textBlock5 = new TextBlock();
-                textBlock5.TextWrapping = TextWrapping.NoWrap;
-                textBlock5.Margin = new System.Windows.Thickness(0, 0, 5, 0);
-                textBlock5.Foreground = new SolidColorBrush(Color.FromArgb(255, 122, 122, 122));
-                textBlock5.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
-                textBlock5.VerticalAlignment = System.Windows.VerticalAlignment.Center;
-                textBlock5.Text = Encrypt.TEXT("价格：");
-                textBlock5.FontWeight = FontWeights.Normal;
-                textBlock5.FontFamily = new FontFamily(Encrypt.TEXT("Microsoft YaHei"));
-                textBlock5.IsHitTestVisible = true;
-                TextBlock textBlock6 = new TextBlock();
-                textBlock6.TextWrapping = TextWrapping.NoWrap;
-                textBlock6.Margin = new System.Windows.Thickness(0, -2, 0, 0);
-                textBlock6.Height = 18;
-                textBlock6.FontSize = 14.667;
-                textBlock6.Foreground = new SolidColorBrush(Color.FromArgb(255, 73, 163, 203));
-                textBlock6.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
-                textBlock6.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+                Grid nameGrid = new Grid();
+                nameGrid.IsHitTestVisible = true;
+                TextBlock nameTextBlock = new TextBlock();
+                nameTextBlock.TextWrapping = TextWrapping.NoWrap;
+                nameTextBlock.Foreground = new SolidColorBrush(Color.FromArgb(255, 56, 56, 56));
+                nameTextBlock.FontSize = 13.333;
+                nameTextBlock.Text = model.name;
+                nameTextBlock.FontWeight = FontWeights.Normal;
+                nameTextBlock.FontFamily = new FontFamily(Encrypt.TEXT("Microsoft YaHei"));
+                nameTextBlock.IsHitTestVisible = true;
+                WrapPanel positionTypeWrapPanel = new WrapPanel();
+                positionTypeWrapPanel.Margin = new System.Windows.Thickness(0, 5, 0, 0);
+                positionTypeWrapPanel.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+                positionTypeWrapPanel.Height = 18;
+                TextBlock positionTextBlock = new TextBlock();
+                positionTextBlock.TextWrapping = TextWrapping.NoWrap;
+                positionTextBlock.Margin = new System.Windows.Thickness(0, 0, 5, 0);
+                positionTextBlock.Foreground = new SolidColorBrush(Color.FromArgb(255, 122, 122, 122));
+                positionTextBlock.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+                positionTextBlock.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+                positionTextBlock.Width = 100;
+                positionTextBlock.Text = Encrypt.TEXT("位置：") + model.zoneName;
+                positionTextBlock.FontWeight = FontWeights.Normal;
+                positionTextBlock.FontFamily = new FontFamily(Encrypt.TEXT("Microsoft YaHei"));
+                positionTextBlock.IsHitTestVisible = true;
+                TextBlock typeTextBlock = new TextBlock();
+                typeTextBlock.TextWrapping = TextWrapping.NoWrap;
+                typeTextBlock.Margin = new System.Windows.Thickness(0, 0, 0, 0);
+                typeTextBlock.Foreground = new SolidColorBrush(Color.FromArgb(255, 122, 122, 122));
+                typeTextBlock.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
+                typeTextBlock.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+                typeTextBlock.Text = Encrypt.TEXT("类型：") + AdvListItemModel.GetTypeString(model.format);
+                typeTextBlock.FontWeight = FontWeights.Normal;
+                typeTextBlock.FontFamily = new FontFamily(Encrypt.TEXT("Microsoft YaHei"));
+                typeTextBlock.IsHitTestVisible = true;
+                WrapPanel durationPriceWrapPanel = new WrapPanel();
+                durationPriceWrapPanel.Margin = new System.Windows.Thickness(0, 5, 0, 0);
+                durationPriceWrapPanel.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+                durationPriceWrapPanel.Height = 18;
+                TextBlock durationTextBlock = new TextBlock();
+                durationTextBlock.TextWrapping = TextWrapping.NoWrap;
+                durationTextBlock.Margin = new System.Windows.Thickness(0, 0, 5, 0);
+                durationTextBlock.Foreground = new SolidColorBrush(Color.FromArgb(255, 122, 122, 122));
+                durationTextBlock.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+                durationTextBlock.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+                durationTextBlock.Width = 100;
+                durationTextBlock.Text = Encrypt.TEXT("时长：") + model.durationInt + Encrypt.TEXT("秒");
+                durationTextBlock.FontWeight = FontWeights.Normal;
+                durationTextBlock.FontFamily = new FontFamily(Encrypt.TEXT("Microsoft YaHei"));
+                durationTextBlock.IsHitTestVisible = true;
+                WrapPanel priceWrapPanel = new WrapPanel();
+                priceWrapPanel.VerticalAlignment = System.Windows.VerticalAlignment.Top;
+                priceWrapPanel.Height = 18;
+                TextBlock priceLabelTextBlock = new TextBlock();
+                priceLabelTextBlock.TextWrapping = TextWrapping.NoWrap;
+                priceLabelTextBlock.Margin = new System.Windows.Thickness(0, 0, 5, 0);
+                priceLabelTextBlock.Foreground = new SolidColorBrush(Color.FromArgb(255, 122, 122, 122));
+                priceLabelTextBlock.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+                priceLabelTextBlock.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+                priceLabelTextBlock.Text = Encrypt.TEXT("价格：");
+                priceLabelTextBlock.FontWeight = FontWeights.Normal;
+                priceLabelTextBlock.FontFamily = new FontFamily(Encrypt.TEXT("Microsoft YaHei"));
+                priceLabelTextBlock.IsHitTestVisible = true;
+                TextBlock priceTextBlock = new TextBlock();
+                priceTextBlock.TextWrapping = TextWrapping.NoWrap;
+                priceTextBlock.Margin = new System.Windows.Thickness(0, -2, 0, 0);
+                priceTextBlock.Height = 18;
+                priceTextBlock.FontSize = 14.667;
+                priceTextBlock.Foreground = new SolidColorBrush(Color.FromArgb(255, 73, 163, 203));
+                priceTextBlock.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
+                priceTextBlock.VerticalAlignment = System.Windows.VerticalAlignment.Center;
                 // A null price hides both price labels but keeps their layout space, because they
                 // are set to Hidden rather than Collapsed.
                 if (model.price == null)
                 {
-                    textBlock5.Visibility = Visibility.Hidden;
-                    textBlock6.Visibility = Visibility.Hidden;
+                    priceLabelTextBlock.Visibility = Visibility.Hidden;
+                    priceTextBlock.Visibility = Visibility.Hidden;
                 }
                 else
                 {
-                    textBlock6.Text = Encrypt.TEXT("￥") + model.price;
-                    textBlock5.Visibility = Visibility.Visible;
-                    textBlock6.Visibility = Visibility.Visible;
+                    priceTextBlock.Text = Encrypt.TEXT("￥") + model.price;
+                    priceLabelTextBlock.Visibility = Visibility.Visible;
+                    priceTextBlock.Visibility = Visibility.Visible;
                 }
-                textBlock6.FontWeight = FontWeights.Bold;
-                textBlock6.FontFamily = new FontFamily(Encrypt.TEXT("Microsoft YaHei"));
-                textBlock6.IsHitTestVisible = true;
+                priceTextBlock.FontWeight = FontWeights.Bold;
+                priceTextBlock.FontFamily = new FontFamily(Encrypt.TEXT("Microsoft YaHei"));
+                priceTextBlock.IsHitTestVisible = true;
 
-                wrapPanel4.Children.Add(textBlock5);
-                wrapPanel4.Children.Add(textBlock6);
-                wrapPanel3.Children.Add(textBlock4);
-                wrapPanel3.Children.Add(wrapPanel4);
-                wrapPanel2.Children.Add(textBlock2);
-                wrapPanel2.Children.Add(textBlock3);
-                grid2.Children.Add(textBlock1);
-                stackPanel1.Children.Add(grid2);
-                stackPanel1.Children.Add(wrapPanel2);
-                stackPanel1.Children.Add(wrapPanel3);
-                wrapPanel1.Children.Add(imageLoading1);
-                wrapPanel1.Children.Add(stackPanel1);
-                grid1.Children.Add(wrapPanel1);
-                listViewItem.Content = grid1;
-                listViewItem.MouseUp += (e1, v1) =>
+                priceWrapPanel.Children.Add(priceLabelTextBlock);
+                priceWrapPanel.Children.Add(priceTextBlock);
+                durationPriceWrapPanel.Children.Add(durationTextBlock);
+                durationPriceWrapPanel.Children.Add(priceWrapPanel);
+                positionTypeWrapPanel.Children.Add(positionTextBlock);
+                positionTypeWrapPanel.Children.Add(typeTextBlock);
+                nameGrid.Children.Add(nameTextBlock);
+                textStackPanel.Children.Add(nameGrid);
+                textStackPanel.Children.Add(positionTypeWrapPanel);
+                textStackPanel.Children.Add(durationPriceWrapPanel);
+                itemWrapPanel.Children.Add(itemImageLoading);
+                itemWrapPanel.Children.Add(textStackPanel);
+                itemGrid.Children.Add(itemWrapPanel);
+                listViewItem.Content = itemGrid;
+                listViewItem.MouseUp += (o, mouseArgs) =>
                 {
                     DisplayRightDetailView(model);
                 };
-                grid1.Tag = model;
+                itemGrid.Tag = model;
 
                 LeftListViewItemStackPanel.Children.Add(listViewItem);
 
@@ -1369,7 +1367,7 @@ namespace CalabashAdv
             // This runs on a worker thread so file and shared-memory I/O does not block the
             // caller. The constructor calls it before the window is shown.
             BackgroundWorker backgroundWorker = new BackgroundWorker();
-            backgroundWorker.DoWork += (e1, v1) =>
+            backgroundWorker.DoWork += (o, workArgs) =>
             {
                 // bitmapShareMemory is created lazily here and in ChangeImage2ShareMemory. Both
                 // can run at the same time on different threads, and the null check is not locked.

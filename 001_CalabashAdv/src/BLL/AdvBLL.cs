@@ -102,8 +102,8 @@ namespace CalabashAdv.BLL
                 return "";
             }
             // The query is not part of the file name.
-            string[] s1 = url.Split('?')[0].Split('/');
-            return s1[s1.Length - 1];
+            string[] segments = url.Split('?')[0].Split('/');
+            return segments[segments.Length - 1];
         }
 
         /// <summary>
@@ -365,10 +365,10 @@ namespace CalabashAdv.BLL
                         string duration = linear.SelectSingleNode(Encrypt.TEXT("Duration")).InnerText.Trim();
                         creative.linear.Duration = ParserDurationSecond(duration);
                         //clickthrough
-                        XmlNode clickThougt = linear.SelectSingleNode(Encrypt.TEXT("VideoClicks"));
-                        if (clickThougt != null)
+                        XmlNode videoClicksNode = linear.SelectSingleNode(Encrypt.TEXT("VideoClicks"));
+                        if (videoClicksNode != null)
                         {
-                            XmlNode clickThrough = clickThougt.SelectSingleNode(Encrypt.TEXT("ClickThrough"));
+                            XmlNode clickThrough = videoClicksNode.SelectSingleNode(Encrypt.TEXT("ClickThrough"));
                             if (creative.linear.videoClicks == null)
                             {
                                 creative.linear.videoClicks = new AdvModel.InLine.Creative.Linear.VideoClicks();
@@ -432,14 +432,14 @@ namespace CalabashAdv.BLL
                         if (trackingEvents != null)
                         {
                             XmlNodeList trackingEventsList = trackingEvents.ChildNodes;
-                            foreach (XmlNode https in trackingEventsList)
+                            foreach (XmlNode trackingNode in trackingEventsList)
                             {
                                 AdvModel.InLine.Creative.Linear.Tracking track = new AdvModel.InLine.Creative.Linear.Tracking();
-                                XmlElement hse = https as XmlElement;
-                                track.EventFlag = hse.GetAttribute(Encrypt.TEXT("event"));
+                                XmlElement trackingElement = trackingNode as XmlElement;
+                                track.EventFlag = trackingElement.GetAttribute(Encrypt.TEXT("event"));
                                 // Tracking URLs get '&' restored, since their query strings depend
                                 // on it.
-                                track.Value = Regex.Replace(hse.InnerText.Trim(), Encrypt.TEXT("#And#"), Encrypt.TEXT("&"));
+                                track.Value = Regex.Replace(trackingElement.InnerText.Trim(), Encrypt.TEXT("#And#"), Encrypt.TEXT("&"));
                                 creative.linear.trackings.Add(track);
                             }
                         }
