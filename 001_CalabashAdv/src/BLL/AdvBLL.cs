@@ -462,13 +462,13 @@ namespace CalabashAdv.BLL
         public static void CreateBasePath()
         {
             //创建数据文件夹
-            string p1 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), Encrypt.TEXT("Calabash"), Encrypt.TEXT("CalabashAdv"));
-            DirectoryInfo dir1 = new DirectoryInfo(p1);
-            if (dir1.Exists)
+            string basePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), Encrypt.TEXT("Calabash"), Encrypt.TEXT("CalabashAdv"));
+            DirectoryInfo baseDir = new DirectoryInfo(basePath);
+            if (baseDir.Exists)
             {
                 return;
             }
-            dir1.Create();
+            baseDir.Create();
         }
 
         #endregion

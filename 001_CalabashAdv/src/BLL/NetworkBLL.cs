@@ -55,14 +55,14 @@ namespace CalabashAdv.BLL
                 DateTimeBLL.GetTimeHHMMSSByDateTime2(DateTime.Now), url, Environment.NewLine));
             window.refreshProgressMessageView();
 
-            string http = HttpGetConnectToServer(url);
+            string response = HttpGetConnectToServer(url);
             // After the first request, the loop body runs at most four times and requests again on
             // each pass. Only a body equal to "success", ignoring case, ends it early. The log
             // shows attempt numbers 1 and 2 on the first pass, then 2 and 3, and so on.
             int times = 3;
             do
             {
-                if (http.ToLower().Equals(Encrypt.TEXT("success")))
+                if (response.ToLower().Equals(Encrypt.TEXT("success")))
                 {
                     window.progressMessageBuilder.Append(
                         string.Format(Encrypt.TEXT("[{0}] : URL请求成功.{1}"), DateTimeBLL.GetTimeHHMMSSByDateTime2(DateTime.Now), Environment.NewLine)
@@ -74,7 +74,7 @@ namespace CalabashAdv.BLL
                     string.Format(Encrypt.TEXT("[{0}] : URL第{1}次请求失败尝试请求第{2}次...{3}"), DateTimeBLL.GetTimeHHMMSSByDateTime2(DateTime.Now), 3 - times + 1, 3 - times + 2, Environment.NewLine)
                     );
                 window.refreshProgressMessageView();
-                http = HttpGetConnectToServer(url);
+                response = HttpGetConnectToServer(url);
                 System.Threading.Thread.Sleep(10);
             }
             while (times-- > 0);
@@ -86,16 +86,16 @@ namespace CalabashAdv.BLL
         /// <param name="url">追踪链接</param>
         public static void RequestTrackingURL(string url)
         {
-            string http = HttpGetConnectToServer(url);
+            string response = HttpGetConnectToServer(url);
             // Same retry count as the overload above, but without logging to a window.
             int times = 3;
             do
             {
-                if (http.ToLower().Equals(Encrypt.TEXT("success")))
+                if (response.ToLower().Equals(Encrypt.TEXT("success")))
                 {
                     return;
                 }
-                http = HttpGetConnectToServer(url);
+                response = HttpGetConnectToServer(url);
                 System.Threading.Thread.Sleep(10);
             }
             while (times-- > 0);
@@ -108,12 +108,12 @@ namespace CalabashAdv.BLL
         /// <returns></returns>
         public static string RequestPositionShowURL(string url)
         {
-            string http = HttpGetConnectToServer(url);
-            if (string.IsNullOrEmpty(http))
+            string response = HttpGetConnectToServer(url);
+            if (string.IsNullOrEmpty(response))
             {
                 return "";
             }
-            return http;
+            return response;
         }
 
         /// <summary>
