@@ -11,6 +11,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Threading;
+using CalabashAdv.Conf;
 using CalabashShare;
 
 namespace CalabashWpfSocketAdv
@@ -94,8 +95,8 @@ namespace CalabashWpfSocketAdv
 
             // This loop polls every 100 ms and connects only while streaming and no heartbeat
             // exists. Clearing heartbeat is therefore what triggers a reconnect on the next tick.
-            BackgroundWorker p = new BackgroundWorker();
-            p.DoWork += new DoWorkEventHandler((s1, evt1) =>
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += new DoWorkEventHandler((o, workArgs) =>
             {
                 //启动心跳
                 while (true)
@@ -108,7 +109,7 @@ namespace CalabashWpfSocketAdv
                 }
             });
             //调用线程
-            p.RunWorkerAsync();
+            worker.RunWorkerAsync();
         }
 
         #region TCP操作
@@ -255,7 +256,7 @@ namespace CalabashWpfSocketAdv
                     // app's exit by up to that long.
                     Thread.Sleep(3000);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     ExitSystem();
                     break;
@@ -317,7 +318,7 @@ namespace CalabashWpfSocketAdv
             {
                 // Message 1056 carries the image ID in wParam and the progress in lParam: 1, 2, 3
                 // and 4 mean 25%, 50%, 75% and 100%, and -1 means stopped.
-                if (msg == 1056)//广告打点
+                if (msg == AdConfig.WM_TRACKING)//广告打点
                 {
                     //通知广告管理插件广告播放进度
                     int imageId = (int)wParam;
@@ -331,26 +332,26 @@ namespace CalabashWpfSocketAdv
                         mediaTitle = historyDict[imageId].mediaTitle;
                     }
 
-                    if (flag == 1)
+                    if (flag == AdConfig.TRACKING_1Q)
                     {
                         GeneralUtils.WriteLog(LogPath, string.Format(CalabashTools.Encrypt.TEXT(@"广告[{0}]播放进度：25%"), mediaTitle), "INFO");
                     }
-                    else if (flag == 2)
+                    else if (flag == AdConfig.TRACKING_2Q)
                     {
                         GeneralUtils.WriteLog(LogPath, string.Format(CalabashTools.Encrypt.TEXT(@"广告[{0}]播放进度：50%"), mediaTitle), "INFO");
                     }
-                    else if (flag == 3)
+                    else if (flag == AdConfig.TRACKING_3Q)
                     {
                         GeneralUtils.WriteLog(LogPath, string.Format(CalabashTools.Encrypt.TEXT(@"广告[{0}]播放进度：75%"), mediaTitle), "INFO");
                     }
-                    else if (flag == 4)
+                    else if (flag == AdConfig.TRACKING_4Q)
                     {
                         GeneralUtils.WriteLog(LogPath, string.Format(CalabashTools.Encrypt.TEXT(@"广告[{0}]播放进度：100%"), mediaTitle), "INFO");
                         //修改共享内存返回1*1的空图
                         ChangeEmptyImage2ShareMemory();
                         //异步触发回调链接
-                        BackgroundWorker p = new BackgroundWorker();
-                        p.DoWork += new DoWorkEventHandler((s1, evt1) =>
+                        BackgroundWorker worker = new BackgroundWorker();
+                        worker.DoWork += new DoWorkEventHandler((o, workArgs) =>
                         {
                             // Runs off the UI thread, so the lookup happens again here; if the ID
                             // is unknown, no report is sent.
@@ -365,28 +366,28 @@ namespace CalabashWpfSocketAdv
                             }
                         });
                         //调用线程
-                        p.RunWorkerAsync();
+                        worker.RunWorkerAsync();
                     }
-                    else if (flag == -1)
+                    else if (flag == AdConfig.TRACKING_STOP)
                     {
                         GeneralUtils.WriteLog(LogPath, string.Format(CalabashTools.Encrypt.TEXT(@"广告[{0}]播放进度：已停止"), mediaTitle), "INFO");
                     }
                 }
-                else if (msg == 1057)//监听Obs串流事件
+                else if (msg == AdConfig.WM_OBSPLAY)//监听Obs串流事件
                 {
                     int flag = (int)lParam;
                     switch (flag)
                     {
-                        case 1://开始串流
+                        case AdConfig.OBSPLAY_YES://开始串流
                             {
                                 if (isObsPlay)
                                     break;  //已开始串流的状态下，无需触发任何逻辑
                                 //标识开始播放
                                 isObsPlay = true;
-                                GeneralUtils.WriteLog(LogPath, string.Format(CalabashTools.Encrypt.TEXT(@"OBS开始串流")), "INFO");
+                                GeneralUtils.WriteLog(LogPath, CalabashTools.Encrypt.TEXT(@"OBS开始串流"), "INFO");
                                 break;
                             }
-                        case 0://停止串流
+                        case AdConfig.OBSPLAY_NO://停止串流
                             {
                                 if (!isObsPlay)
                                     break;  //已停止串流的状态下，无需触发任何逻辑
@@ -402,7 +403,7 @@ namespace CalabashWpfSocketAdv
                                         // streaming starts again.
                                         MainWindow.heartbeat.Disconnect();
                                     }
-                                    GeneralUtils.WriteLog(LogPath, string.Format(CalabashTools.Encrypt.TEXT(@"OBS停止串流，TCP断开")), "INFO");
+                                    GeneralUtils.WriteLog(LogPath, CalabashTools.Encrypt.TEXT(@"OBS停止串流，TCP断开"), "INFO");
                                 }
                                 break;
                             }
@@ -425,9 +426,9 @@ namespace CalabashWpfSocketAdv
         public void ChangeEmptyImage2ShareMemory()
         {
             //异步操作
-            BackgroundWorker p = new BackgroundWorker();
+            BackgroundWorker worker = new BackgroundWorker();
             //委托处理
-            p.DoWork += new DoWorkEventHandler((s1, evt1) =>
+            worker.DoWork += new DoWorkEventHandler((o, workArgs) =>
             {
                 //初始化共享内存
                 if (this.bitmapShareMemory == null)
@@ -448,7 +449,7 @@ namespace CalabashWpfSocketAdv
                 ShareBLL.SendBitmapFile(this.bitmapShareMemory, bitmapModel, true);
             });
             //调用线程
-            p.RunWorkerAsync();
+            worker.RunWorkerAsync();
         }
         /// <summary>
         /// Does nothing if the image path is empty or the file is missing. Otherwise it writes
