@@ -77,7 +77,7 @@ namespace FixNetwork
             // Every UI change inside DoWork goes through Dispatcher.BeginInvoke or the
             // Set*TextBlock helpers, which marshal to the UI thread themselves. Touching controls
             // directly here would throw.
-            bgWorker.DoWork += (e1, v1) => {
+            bgWorker.DoWork += (o, workArgs) => {
 
                 //如果修复停止，直接退出
                 if (isFixStop == true)
@@ -103,25 +103,25 @@ namespace FixNetwork
                 SetTitleTextBlock(FixViewLine1TitleTextBlock, true);
 
                 //修复dns
-                var commandString1 = Common.TEXT("ipconfig /flushdns");
-                var process1 = new System.Diagnostics.Process();
-                process1.StartInfo.FileName = Common.TEXT("cmd.exe");
-                process1.StartInfo.UseShellExecute = false;
-                process1.StartInfo.RedirectStandardInput = true;
-                process1.StartInfo.RedirectStandardOutput = true;
-                process1.StartInfo.RedirectStandardError = true;
-                process1.StartInfo.CreateNoWindow = true;
-                process1.Start();
+                var flushDnsCommand = Common.TEXT("ipconfig /flushdns");
+                var flushDnsProcess = new System.Diagnostics.Process();
+                flushDnsProcess.StartInfo.FileName = Common.TEXT("cmd.exe");
+                flushDnsProcess.StartInfo.UseShellExecute = false;
+                flushDnsProcess.StartInfo.RedirectStandardInput = true;
+                flushDnsProcess.StartInfo.RedirectStandardOutput = true;
+                flushDnsProcess.StartInfo.RedirectStandardError = true;
+                flushDnsProcess.StartInfo.CreateNoWindow = true;
+                flushDnsProcess.Start();
                 // The appended "&exit" makes cmd quit after the command runs. Without it the shell
                 // stays open, and ReadToEnd never returns.
-                process1.StandardInput.WriteLine(commandString1 + Common.TEXT("&exit"));
-                process1.StandardInput.AutoFlush = true;
+                flushDnsProcess.StandardInput.WriteLine(flushDnsCommand + Common.TEXT("&exit"));
+                flushDnsProcess.StandardInput.AutoFlush = true;
 
                 // Read stdout to the end before WaitForExit. Otherwise a child that fills the
                 // output pipe can block, and both sides wait on each other.
-                process1.StandardOutput.ReadToEnd();
-                process1.WaitForExit();
-                process1.Close();
+                flushDnsProcess.StandardOutput.ReadToEnd();
+                flushDnsProcess.WaitForExit();
+                flushDnsProcess.Close();
 
 
                 // This step is always marked successful. The command's output and exit code are
@@ -155,21 +155,21 @@ namespace FixNetwork
                 SetTitleTextBlock(FixViewLine2TitleTextBlock, true);
 
                 //winsock reset
-                var commandString2 = Common.TEXT("netsh winsock reset");
-                var process2 = new System.Diagnostics.Process();
-                process2.StartInfo.FileName = Common.TEXT("cmd.exe");
-                process2.StartInfo.UseShellExecute = false;
-                process2.StartInfo.RedirectStandardInput = true;
-                process2.StartInfo.RedirectStandardOutput = true;
-                process2.StartInfo.RedirectStandardError = true;
-                process2.StartInfo.CreateNoWindow = true;
-                process2.Start();
-                process2.StandardInput.WriteLine(commandString2 + Common.TEXT("&exit"));
-                process2.StandardInput.AutoFlush = true;
+                var winsockResetCommand = Common.TEXT("netsh winsock reset");
+                var winsockResetProcess = new System.Diagnostics.Process();
+                winsockResetProcess.StartInfo.FileName = Common.TEXT("cmd.exe");
+                winsockResetProcess.StartInfo.UseShellExecute = false;
+                winsockResetProcess.StartInfo.RedirectStandardInput = true;
+                winsockResetProcess.StartInfo.RedirectStandardOutput = true;
+                winsockResetProcess.StartInfo.RedirectStandardError = true;
+                winsockResetProcess.StartInfo.CreateNoWindow = true;
+                winsockResetProcess.Start();
+                winsockResetProcess.StandardInput.WriteLine(winsockResetCommand + Common.TEXT("&exit"));
+                winsockResetProcess.StandardInput.AutoFlush = true;
                 
-                process2.StandardOutput.ReadToEnd();
-                process2.WaitForExit();
-                process2.Close();
+                winsockResetProcess.StandardOutput.ReadToEnd();
+                winsockResetProcess.WaitForExit();
+                winsockResetProcess.Close();
 
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, (System.Threading.ThreadStart)delegate ()
                 {
@@ -240,7 +240,7 @@ namespace FixNetwork
                 }
 
             };
-            bgWorker.RunWorkerCompleted += (e1, v1) => {
+            bgWorker.RunWorkerCompleted += (o, completedArgs) => {
                 FixViewCancelButton.Content = Common.TEXT("再次修复");
                 FixViewTitleTextBlock.Text = Common.TEXT("修复完毕");
 
