@@ -56,7 +56,7 @@ namespace InstallOBS
                     // no second install window opens.
                     if (hwnd > 0)
                     {
-                        SendMessage(hwnd, 0x404, 0, 0);
+                        SendMessage(hwnd, BaseConfig.Message.WM_RUN_INSTALLOBS, 0, 0);
                         splashScreen.Close();
                         return;
                     }

@@ -197,22 +197,23 @@ namespace InstallOBS
                 System.ComponentModel.BackgroundWorker bw = new System.ComponentModel.BackgroundWorker();
                 // FindWindow and SendMessage run on a worker thread, so a busy target window
                 // cannot block the UI thread.
-                bw.DoWork += new System.ComponentModel.DoWorkEventHandler((e1, v1) =>
+                bw.DoWork += new System.ComponentModel.DoWorkEventHandler((o, workArgs) =>
                 {
                     int hWnd = FindWindow(null, BaseConfig.FindOBSWindowName);
                     // If no window has the configured title, FindWindow returns 0 and no message
                     // is sent.
                     if (hWnd > 0)
                     {
-                        // This is a custom message at WM_USER + 3, and its meaning is defined by
-                        // the receiving window. SendMessage blocks until that window handles it.
-                        SendMessage(hWnd, 0x0400 + 3, 0, 0);
+                        // WM_INSTALL_SUCCESS is a custom message at WM_USER + 3, and its meaning is
+                        // defined by the receiving window. SendMessage blocks until that window
+                        // handles it.
+                        SendMessage(hWnd, BaseConfig.Message.WM_INSTALL_SUCCESS, 0, 0);
                     }
                 });
                 // BackgroundWorker raises RunWorkerCompleted on the thread that called
                 // RunWorkerAsync, so ExitSystem runs on the UI thread, after the message has been
                 // sent.
-                bw.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler((e1, v1) =>
+                bw.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler((o, completedArgs) =>
                 {
                     if (InstallWindow.window != null)
                     {
