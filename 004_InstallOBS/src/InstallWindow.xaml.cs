@@ -47,12 +47,12 @@ namespace InstallOBS
         /// <summary>
         /// 后台1
         /// </summary>
-        System.ComponentModel.BackgroundWorker backgroundWorker1;
+        System.ComponentModel.BackgroundWorker repairBackgroundWorker;
 
         /// <summary>
         /// 后台2
         /// </summary>
-        System.ComponentModel.BackgroundWorker backgroundWorker2;
+        System.ComponentModel.BackgroundWorker obsBackgroundWorker;
 
         /// <summary>
         /// 解压进程
@@ -221,7 +221,7 @@ namespace InstallOBS
         /// <returns>IntPtr</returns>
         protected virtual IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
-            if (msg == 0x404)
+            if (msg == SelfBLL.BaseConfig.Message.WM_RUN_INSTALLOBS)
             {
                 this.Show();
                 this.Activate();
@@ -236,7 +236,7 @@ namespace InstallOBS
         {
             System.ComponentModel.BackgroundWorker bw = new System.ComponentModel.BackgroundWorker();
             bw.DoWork += new System.ComponentModel.DoWorkEventHandler(
-               delegate(object e1, System.ComponentModel.DoWorkEventArgs v1)
+               delegate(object o, System.ComponentModel.DoWorkEventArgs workArgs)
                {
                    if (string.IsNullOrEmpty(OBSToolsLibs.Common.qqNumber))
                    {
@@ -339,17 +339,17 @@ namespace InstallOBS
                     }
                 }
 
-                backgroundWorker1 = new System.ComponentModel.BackgroundWorker();
-                backgroundWorker1.DoWork += new System.ComponentModel.DoWorkEventHandler(backgroundWorker1_DoWork);
-                backgroundWorker1.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(backgroundWorker1_ProgressChanged);
-                backgroundWorker1.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(backgroundWorker1_RunWorkerCompleted);
-                backgroundWorker1.WorkerReportsProgress = true;
+                repairBackgroundWorker = new System.ComponentModel.BackgroundWorker();
+                repairBackgroundWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(repairBackgroundWorker_DoWork);
+                repairBackgroundWorker.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(repairBackgroundWorker_ProgressChanged);
+                repairBackgroundWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(repairBackgroundWorker_RunWorkerCompleted);
+                repairBackgroundWorker.WorkerReportsProgress = true;
 
-                backgroundWorker2 = new System.ComponentModel.BackgroundWorker();
-                backgroundWorker2.DoWork += new System.ComponentModel.DoWorkEventHandler(backgroundWorker2_DoWork);
-                backgroundWorker2.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(backgroundWorker2_ProgressChanged);
-                backgroundWorker2.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(backgroundWorker2_RunWorkerCompleted);
-                backgroundWorker2.WorkerReportsProgress = true;
+                obsBackgroundWorker = new System.ComponentModel.BackgroundWorker();
+                obsBackgroundWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(obsBackgroundWorker_DoWork);
+                obsBackgroundWorker.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(obsBackgroundWorker_ProgressChanged);
+                obsBackgroundWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(obsBackgroundWorker_RunWorkerCompleted);
+                obsBackgroundWorker.WorkerReportsProgress = true;
 
                 unzipBackgroundWorker = new System.ComponentModel.BackgroundWorker();
                 unzipBackgroundWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(unzipBackgroundWorker_Dowork);
@@ -417,9 +417,7 @@ namespace InstallOBS
 
         private bool checkSafe()
         {
-            bool returnValue = true;
-
-            return returnValue;
+            return true;
         }
 
         /// <summary>
@@ -705,7 +703,7 @@ namespace InstallOBS
 
                 System.ComponentModel.BackgroundWorker bw = new System.ComponentModel.BackgroundWorker();
                 bw.DoWork += new System.ComponentModel.DoWorkEventHandler(
-                    delegate(object e1, System.ComponentModel.DoWorkEventArgs v1)
+                    delegate(object o, System.ComponentModel.DoWorkEventArgs workArgs)
                     {
                         if (installDirectX)
                         {
@@ -783,7 +781,7 @@ namespace InstallOBS
                     }
                  );
                 bw.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(
-                   delegate(object e1, System.ComponentModel.RunWorkerCompletedEventArgs v1)
+                   delegate(object o, System.ComponentModel.RunWorkerCompletedEventArgs completedArgs)
                    {
                        FirstTextBlock.Text = OBSToolsLibs.Common.TEXT("正在检查文件安全性：");
 
@@ -916,18 +914,18 @@ namespace InstallOBS
         {
             float percent = 0;
             System.Net.HttpWebResponse httpWebResponse = null;
-            System.IO.Stream so = null;
+            System.IO.Stream fileStream = null;
             try
             {
-                string fileAddressDotnet = OBSToolsLibs.Common.HttpGetConnectToServer("http://download.quavodex.example/download/downloadsoft.php?a=0079cb8b7e61e2269f1ccc8d2ba3f953&t=" + OBSToolsLibs.Common.GetTimeStamp());
+                string fileAddress = OBSToolsLibs.Common.HttpGetConnectToServer("http://download.quavodex.example/download/downloadsoft.php?a=0079cb8b7e61e2269f1ccc8d2ba3f953&t=" + OBSToolsLibs.Common.GetTimeStamp());
                 Uri url;
-                if (string.IsNullOrEmpty(fileAddressDotnet))
+                if (string.IsNullOrEmpty(fileAddress))
                 {
                     url = new Uri("http://download.quavodex.example/download/downloadsoft.php?a=25bbdcd06c32d477f7fa1c3e4a91b032&t=" + OBSToolsLibs.Common.GetTimeStamp());
                 }
                 else
                 {
-                    url = new Uri(fileAddressDotnet);
+                    url = new Uri(fileAddress);
                 }
                 int maxProgress = 100;
                 int minProgress = 0;  //下载将从第多少个字节开始 
@@ -937,21 +935,21 @@ namespace InstallOBS
                     {
                         FirstTextBlock.Text = OBSToolsLibs.Common.TEXT("正在下载Net Framework 4.0...(0%)");
                     }));
-                httpWebResponse = (System.Net.HttpWebResponse)((System.Net.HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
+                httpWebResponse = (System.Net.HttpWebResponse)System.Net.WebRequest.Create(url).GetResponse();
                 long totalSize = httpWebResponse.ContentLength;
 
-                System.IO.Stream st = httpWebResponse.GetResponseStream();
-                so = new System.IO.FileStream(filename, System.IO.FileMode.Create);
+                System.IO.Stream responseStream = httpWebResponse.GetResponseStream();
+                fileStream = new System.IO.FileStream(filename, System.IO.FileMode.Create);
 
                 long instantSize = 0;
-                byte[] by = new byte[1024];
-                int osize = st.Read(by, 0, by.Length); //从网上读取数据大小 
-                while (osize > 0)
+                byte[] buffer = new byte[1024];
+                int readSize = responseStream.Read(buffer, 0, buffer.Length); //从网上读取数据大小 
+                while (readSize > 0)
                 {
-                    instantSize = osize + instantSize;
+                    instantSize = readSize + instantSize;
                     System.Windows.Forms.Application.DoEvents();//转让控制权
-                    so.Write(by, 0, osize); //输出文件写入 
-                    osize = st.Read(by, 0, by.Length);//再从网上读取数据大小 
+                    fileStream.Write(buffer, 0, readSize); //输出文件写入 
+                    readSize = responseStream.Read(buffer, 0, buffer.Length);//再从网上读取数据大小 
 
                     //计算进度 
                     percent = (int)(((float)instantSize / (float)totalSize) * (maxProgress - minProgress)) + minProgress;
@@ -966,8 +964,8 @@ namespace InstallOBS
                             }
                         }));
                 }
-                so.Close();
-                st.Close();
+                fileStream.Close();
+                responseStream.Close();
                 return true;
             }
             catch (Exception ex)
@@ -982,9 +980,9 @@ namespace InstallOBS
                 {
                     httpWebResponse.Close();
                 }
-                if (so != null)
+                if (fileStream != null)
                 {
-                    so.Close();
+                    fileStream.Close();
                 }
             }
             return false;
@@ -998,18 +996,18 @@ namespace InstallOBS
         {
             float percent = 0;
             System.Net.HttpWebResponse httpWebResponse = null;
-            System.IO.Stream so = null;
+            System.IO.Stream fileStream = null;
             try
             {
-                string fileAddressDotnet = OBSToolsLibs.Common.HttpGetConnectToServer("http://download.quavodex.example/download/downloadsoft.php?a=349fdc592c7a46885322e24fd1aef612&t=" + OBSToolsLibs.Common.GetTimeStamp());
+                string fileAddress = OBSToolsLibs.Common.HttpGetConnectToServer("http://download.quavodex.example/download/downloadsoft.php?a=349fdc592c7a46885322e24fd1aef612&t=" + OBSToolsLibs.Common.GetTimeStamp());
                 Uri url;
-                if (string.IsNullOrEmpty(fileAddressDotnet))
+                if (string.IsNullOrEmpty(fileAddress))
                 {
                     url = new Uri("http://download.quavodex.example/download/downloadsoft.php?a=25bbdcd06c32d477f7fa1c3e4a91b032&t=" + OBSToolsLibs.Common.GetTimeStamp());
                 }
                 else
                 {
-                    url = new Uri(fileAddressDotnet);
+                    url = new Uri(fileAddress);
                 }
                 int maxProgress = 100;
                 int minProgress = 0;  //下载将从第多少个字节开始 
@@ -1019,21 +1017,21 @@ namespace InstallOBS
                     {
                         FirstTextBlock.Text = OBSToolsLibs.Common.TEXT("正在下载DirectX环境修复工具...(0%)");
                     }));
-                httpWebResponse = (System.Net.HttpWebResponse)((System.Net.HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
+                httpWebResponse = (System.Net.HttpWebResponse)System.Net.WebRequest.Create(url).GetResponse();
                 long totalSize = httpWebResponse.ContentLength;
 
-                System.IO.Stream st = httpWebResponse.GetResponseStream();
-                so = new System.IO.FileStream(filename, System.IO.FileMode.Create);
+                System.IO.Stream responseStream = httpWebResponse.GetResponseStream();
+                fileStream = new System.IO.FileStream(filename, System.IO.FileMode.Create);
 
                 long instantSize = 0;
-                byte[] by = new byte[1024];
-                int osize = st.Read(by, 0, by.Length); //从网上读取数据大小 
-                while (osize > 0)
+                byte[] buffer = new byte[1024];
+                int readSize = responseStream.Read(buffer, 0, buffer.Length); //从网上读取数据大小 
+                while (readSize > 0)
                 {
-                    instantSize = osize + instantSize;
+                    instantSize = readSize + instantSize;
                     System.Windows.Forms.Application.DoEvents();//转让控制权
-                    so.Write(by, 0, osize); //输出文件写入 
-                    osize = st.Read(by, 0, by.Length);//再从网上读取数据大小 
+                    fileStream.Write(buffer, 0, readSize); //输出文件写入 
+                    readSize = responseStream.Read(buffer, 0, buffer.Length);//再从网上读取数据大小 
 
                     //计算进度 
                     percent = (int)(((float)instantSize / (float)totalSize) * (maxProgress - minProgress)) + minProgress;
@@ -1048,8 +1046,8 @@ namespace InstallOBS
                             }
                         }));
                 }
-                so.Close();
-                st.Close();
+                fileStream.Close();
+                responseStream.Close();
                 return true;
             }
             catch (Exception ex)
@@ -1064,9 +1062,9 @@ namespace InstallOBS
                 {
                     httpWebResponse.Close();
                 }
-                if (so != null)
+                if (fileStream != null)
                 {
-                    so.Close();
+                    fileStream.Close();
                 }
             }
             return false;
@@ -1076,18 +1074,18 @@ namespace InstallOBS
         {
             float percent = 0;
             System.Net.HttpWebResponse httpWebResponse = null;
-            System.IO.Stream so = null;
+            System.IO.Stream fileStream = null;
             try
             {
-                string fileAddressDotnet = OBSToolsLibs.Common.HttpGetConnectToServer("http://download.quavodex.example/download/downloadsoft.php?a=321e0b61d8d98e4d7170499d97bc1b73&t=" + OBSToolsLibs.Common.GetTimeStamp());
+                string fileAddress = OBSToolsLibs.Common.HttpGetConnectToServer("http://download.quavodex.example/download/downloadsoft.php?a=321e0b61d8d98e4d7170499d97bc1b73&t=" + OBSToolsLibs.Common.GetTimeStamp());
                 Uri url;
-                if (string.IsNullOrEmpty(fileAddressDotnet))
+                if (string.IsNullOrEmpty(fileAddress))
                 {
                     url = new Uri("http://download.quavodex.example/download/downloadsoft.php?a=fcd04e26e900e94b9ed6dd604fed2b64&t=" + OBSToolsLibs.Common.GetTimeStamp());
                 }
                 else
                 {
-                    url = new Uri(fileAddressDotnet);
+                    url = new Uri(fileAddress);
                 }
                 int maxProgress = 100;
                 int minProgress = 0;  //下载将从第多少个字节开始 
@@ -1097,23 +1095,23 @@ namespace InstallOBS
                     {
                         FirstTextBlock.Text = OBSToolsLibs.Common.TEXT("正在下载32位VC2013环境...(0%)");
                     }));
-                httpWebResponse = (System.Net.HttpWebResponse)((System.Net.HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
+                httpWebResponse = (System.Net.HttpWebResponse)System.Net.WebRequest.Create(url).GetResponse();
                 long totalSize = httpWebResponse.ContentLength;
 
-                System.IO.Stream st = httpWebResponse.GetResponseStream();
+                System.IO.Stream responseStream = httpWebResponse.GetResponseStream();
                 // The download goes to a .tmp file that takes the real name only once it is
                 // complete, so a download that breaks off is never taken for the package.
-                so = new System.IO.FileStream(filename + OBSToolsLibs.Common.TEXT(".tmp"), System.IO.FileMode.Create);
+                fileStream = new System.IO.FileStream(filename + OBSToolsLibs.Common.TEXT(".tmp"), System.IO.FileMode.Create);
 
                 long instantSize = 0;
-                byte[] by = new byte[1024];
-                int osize = st.Read(by, 0, by.Length); //从网上读取数据大小 
-                while (osize > 0)
+                byte[] buffer = new byte[1024];
+                int readSize = responseStream.Read(buffer, 0, buffer.Length); //从网上读取数据大小 
+                while (readSize > 0)
                 {
-                    instantSize = osize + instantSize;
+                    instantSize = readSize + instantSize;
                     System.Windows.Forms.Application.DoEvents();//转让控制权
-                    so.Write(by, 0, osize); //输出文件写入 
-                    osize = st.Read(by, 0, by.Length);//再从网上读取数据大小 
+                    fileStream.Write(buffer, 0, readSize); //输出文件写入 
+                    readSize = responseStream.Read(buffer, 0, buffer.Length);//再从网上读取数据大小 
 
                     //计算进度 
                     percent = (int)(((float)instantSize / (float)totalSize) * (maxProgress - minProgress)) + minProgress;
@@ -1128,8 +1126,8 @@ namespace InstallOBS
                             }
                         }));
                 }
-                so.Close();
-                st.Close();
+                fileStream.Close();
+                responseStream.Close();
                 File.Move(filename + OBSToolsLibs.Common.TEXT(".tmp"), filename);
                 return true;
             }
@@ -1145,9 +1143,9 @@ namespace InstallOBS
                 {
                     httpWebResponse.Close();
                 }
-                if (so != null)
+                if (fileStream != null)
                 {
-                    so.Close();
+                    fileStream.Close();
                 }
             }
             return false;
@@ -1157,18 +1155,18 @@ namespace InstallOBS
         {
             float percent = 0;
             System.Net.HttpWebResponse httpWebResponse = null;
-            System.IO.Stream so = null;
+            System.IO.Stream fileStream = null;
             try
             {
-                string fileAddressDotnet = OBSToolsLibs.Common.HttpGetConnectToServer("http://download.quavodex.example/download/downloadsoft.php?a=abb8bd4ecaf31f0b0ea130b1a2f69029&t=" + OBSToolsLibs.Common.GetTimeStamp());
+                string fileAddress = OBSToolsLibs.Common.HttpGetConnectToServer("http://download.quavodex.example/download/downloadsoft.php?a=abb8bd4ecaf31f0b0ea130b1a2f69029&t=" + OBSToolsLibs.Common.GetTimeStamp());
                 Uri url;
-                if (string.IsNullOrEmpty(fileAddressDotnet))
+                if (string.IsNullOrEmpty(fileAddress))
                 {
                     url = new Uri("http://download.quavodex.example/download/downloadsoft.php?a=7cd86ecb09aa48c6e620b340f6a74592&t=" + OBSToolsLibs.Common.GetTimeStamp());
                 }
                 else
                 {
-                    url = new Uri(fileAddressDotnet);
+                    url = new Uri(fileAddress);
                 }
                 int maxProgress = 100;
                 int minProgress = 0;  //下载将从第多少个字节开始 
@@ -1178,23 +1176,23 @@ namespace InstallOBS
                     {
                         FirstTextBlock.Text = OBSToolsLibs.Common.TEXT("正在下载64位VC2013环境...(0%)");
                     }));
-                httpWebResponse = (System.Net.HttpWebResponse)((System.Net.HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
+                httpWebResponse = (System.Net.HttpWebResponse)System.Net.WebRequest.Create(url).GetResponse();
                 long totalSize = httpWebResponse.ContentLength;
 
-                System.IO.Stream st = httpWebResponse.GetResponseStream();
+                System.IO.Stream responseStream = httpWebResponse.GetResponseStream();
                 // The download goes to a .tmp file that takes the real name only once it is
                 // complete, so a download that breaks off is never taken for the package.
-                so = new System.IO.FileStream(filename + OBSToolsLibs.Common.TEXT(".tmp"), System.IO.FileMode.Create);
+                fileStream = new System.IO.FileStream(filename + OBSToolsLibs.Common.TEXT(".tmp"), System.IO.FileMode.Create);
 
                 long instantSize = 0;
-                byte[] by = new byte[1024];
-                int osize = st.Read(by, 0, by.Length); //从网上读取数据大小 
-                while (osize > 0)
+                byte[] buffer = new byte[1024];
+                int readSize = responseStream.Read(buffer, 0, buffer.Length); //从网上读取数据大小 
+                while (readSize > 0)
                 {
-                    instantSize = osize + instantSize;
+                    instantSize = readSize + instantSize;
                     System.Windows.Forms.Application.DoEvents();//转让控制权
-                    so.Write(by, 0, osize); //输出文件写入 
-                    osize = st.Read(by, 0, by.Length);//再从网上读取数据大小 
+                    fileStream.Write(buffer, 0, readSize); //输出文件写入 
+                    readSize = responseStream.Read(buffer, 0, buffer.Length);//再从网上读取数据大小 
 
                     //计算进度 
                     percent = (int)(((float)instantSize / (float)totalSize) * (maxProgress - minProgress)) + minProgress;
@@ -1209,8 +1207,8 @@ namespace InstallOBS
                             }
                         }));
                 }
-                so.Close();
-                st.Close();
+                fileStream.Close();
+                responseStream.Close();
                 File.Move(filename + OBSToolsLibs.Common.TEXT(".tmp"), filename);
 
                 return true;
@@ -1227,9 +1225,9 @@ namespace InstallOBS
                 {
                     httpWebResponse.Close();
                 }
-                if (so != null)
+                if (fileStream != null)
                 {
-                    so.Close();
+                    fileStream.Close();
                 }
             }
             return false;
@@ -1239,7 +1237,7 @@ namespace InstallOBS
         {
             float percent = 0;
             System.Net.HttpWebResponse httpWebResponse = null;
-            System.IO.Stream so = null;
+            System.IO.Stream fileStream = null;
             try
             {
                 string fileAddressOBS = OBSToolsLibs.Common.HttpGetConnectToServer("http://download.quavodex.example/download/downloadsoft.php?a=1c2f1f242be6065a398827e98ecd03d3&t=" + OBSToolsLibs.Common.GetTimeStamp());
@@ -1261,23 +1259,23 @@ namespace InstallOBS
                     {
                         FirstTextBlock.Text = OBSToolsLibs.Common.TEXT("正在下载32位OBS...(0%)");
                     }));
-                httpWebResponse = (System.Net.HttpWebResponse)((System.Net.HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
+                httpWebResponse = (System.Net.HttpWebResponse)System.Net.WebRequest.Create(url).GetResponse();
                 long totalSize = httpWebResponse.ContentLength;
 
-                System.IO.Stream st = httpWebResponse.GetResponseStream();
+                System.IO.Stream responseStream = httpWebResponse.GetResponseStream();
                 // The download goes to a .tmp file that takes the real name only once it is
                 // complete, so a download that breaks off is never taken for the package.
-                so = new System.IO.FileStream(filename + OBSToolsLibs.Common.TEXT(".tmp"), System.IO.FileMode.Create);
+                fileStream = new System.IO.FileStream(filename + OBSToolsLibs.Common.TEXT(".tmp"), System.IO.FileMode.Create);
 
                 long instantSize = 0;
-                byte[] by = new byte[1024];
-                int osize = st.Read(by, 0, by.Length); //从网上读取数据大小 
-                while (osize > 0)
+                byte[] buffer = new byte[1024];
+                int readSize = responseStream.Read(buffer, 0, buffer.Length); //从网上读取数据大小 
+                while (readSize > 0)
                 {
-                    instantSize = osize + instantSize;
+                    instantSize = readSize + instantSize;
                     System.Windows.Forms.Application.DoEvents();//转让控制权
-                    so.Write(by, 0, osize); //输出文件写入 
-                    osize = st.Read(by, 0, by.Length);//再从网上读取数据大小 
+                    fileStream.Write(buffer, 0, readSize); //输出文件写入 
+                    readSize = responseStream.Read(buffer, 0, buffer.Length);//再从网上读取数据大小 
 
                     //计算进度 
                     percent = (int)(((float)instantSize / (float)totalSize) * (maxProgress - minProgress)) + minProgress;
@@ -1292,8 +1290,8 @@ namespace InstallOBS
                             }
                         }));
                 }
-                so.Close();
-                st.Close();
+                fileStream.Close();
+                responseStream.Close();
                 File.Move(filename + OBSToolsLibs.Common.TEXT(".tmp"), filename);
                 return true;
             }
@@ -1309,9 +1307,9 @@ namespace InstallOBS
                 {
                     httpWebResponse.Close();
                 }
-                if (so != null)
+                if (fileStream != null)
                 {
-                    so.Close();
+                    fileStream.Close();
                 }
             }
             return false;
@@ -1321,7 +1319,7 @@ namespace InstallOBS
         {
             float percent = 0;
             System.Net.HttpWebResponse httpWebResponse = null;
-            System.IO.Stream so = null;
+            System.IO.Stream fileStream = null;
             try
             {
                 string fileAddressOBS = OBSToolsLibs.Common.HttpGetConnectToServer("http://download.quavodex.example/download/downloadsoft.php?a=cee32a9d33c356e8074247f817690fca&t=" + OBSToolsLibs.Common.GetTimeStamp());
@@ -1343,23 +1341,23 @@ namespace InstallOBS
                     {
                         FirstTextBlock.Text = OBSToolsLibs.Common.TEXT("正在下载64位OBS...(0%)");
                     }));
-                httpWebResponse = (System.Net.HttpWebResponse)((System.Net.HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
+                httpWebResponse = (System.Net.HttpWebResponse)System.Net.WebRequest.Create(url).GetResponse();
                 long totalSize = httpWebResponse.ContentLength;
 
-                System.IO.Stream st = httpWebResponse.GetResponseStream();
+                System.IO.Stream responseStream = httpWebResponse.GetResponseStream();
                 // The download goes to a .tmp file that takes the real name only once it is
                 // complete, so a download that breaks off is never taken for the package.
-                so = new System.IO.FileStream(filename + OBSToolsLibs.Common.TEXT(".tmp"), System.IO.FileMode.Create);
+                fileStream = new System.IO.FileStream(filename + OBSToolsLibs.Common.TEXT(".tmp"), System.IO.FileMode.Create);
 
                 long instantSize = 0;
-                byte[] by = new byte[1024];
-                int osize = st.Read(by, 0, by.Length); //从网上读取数据大小 
-                while (osize > 0)
+                byte[] buffer = new byte[1024];
+                int readSize = responseStream.Read(buffer, 0, buffer.Length); //从网上读取数据大小 
+                while (readSize > 0)
                 {
-                    instantSize = osize + instantSize;
+                    instantSize = readSize + instantSize;
                     System.Windows.Forms.Application.DoEvents();//转让控制权
-                    so.Write(by, 0, osize); //输出文件写入 
-                    osize = st.Read(by, 0, by.Length);//再从网上读取数据大小 
+                    fileStream.Write(buffer, 0, readSize); //输出文件写入 
+                    readSize = responseStream.Read(buffer, 0, buffer.Length);//再从网上读取数据大小 
 
                     //计算进度 
                     percent = (int)(((float)instantSize / (float)totalSize) * (maxProgress - minProgress)) + minProgress;
@@ -1374,8 +1372,8 @@ namespace InstallOBS
                             }
                         }));
                 }
-                so.Close();
-                st.Close();
+                fileStream.Close();
+                responseStream.Close();
                 File.Move(filename + OBSToolsLibs.Common.TEXT(".tmp"), filename);
                 return true;
             }
@@ -1391,9 +1389,9 @@ namespace InstallOBS
                 {
                     httpWebResponse.Close();
                 }
-                if (so != null)
+                if (fileStream != null)
                 {
-                    so.Close();
+                    fileStream.Close();
                 }
             }
             return false;
@@ -1442,9 +1440,9 @@ namespace InstallOBS
                     {
                         //写注册表
                         Microsoft.Win32.RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
-                        Microsoft.Win32.RegistryKey Jy = hkcu.CreateSubKey(OBSToolsLibs.Common.TEXT("Software\\VB and VBA Program Settings\\DirectX repair\\Option"));
-                        Jy.SetValue(OBSToolsLibs.Common.TEXT("jyb"), 0, Microsoft.Win32.RegistryValueKind.String);
-                        Jy.Close();
+                        Microsoft.Win32.RegistryKey optionKey = hkcu.CreateSubKey(OBSToolsLibs.Common.TEXT("Software\\VB and VBA Program Settings\\DirectX repair\\Option"));
+                        optionKey.SetValue(OBSToolsLibs.Common.TEXT("jyb"), 0, Microsoft.Win32.RegistryValueKind.String);
+                        optionKey.Close();
                         hkcu.Close();
                     }
                     catch (Exception)
@@ -1461,9 +1459,9 @@ namespace InstallOBS
                     {
                         //写注册表
                         Microsoft.Win32.RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
-                        Microsoft.Win32.RegistryKey Jy = hkcu.CreateSubKey(OBSToolsLibs.Common.TEXT("Software\\VB and VBA Program Settings\\DirectX repair\\Option"));
-                        Jy.SetValue(OBSToolsLibs.Common.TEXT("jyb"), 0, Microsoft.Win32.RegistryValueKind.String);
-                        Jy.Close();
+                        Microsoft.Win32.RegistryKey optionKey = hkcu.CreateSubKey(OBSToolsLibs.Common.TEXT("Software\\VB and VBA Program Settings\\DirectX repair\\Option"));
+                        optionKey.SetValue(OBSToolsLibs.Common.TEXT("jyb"), 0, Microsoft.Win32.RegistryValueKind.String);
+                        optionKey.Close();
                         hkcu.Close();
                     }
                     catch (Exception)
@@ -1517,7 +1515,7 @@ namespace InstallOBS
         /// <param name="e"></param>
         private void unzipBackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            backgroundWorker1.RunWorkerAsync();
+            repairBackgroundWorker.RunWorkerAsync();
         }
         #region 后台1
 
@@ -1526,7 +1524,7 @@ namespace InstallOBS
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
+        private void repairBackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             try
             {
@@ -1566,16 +1564,16 @@ namespace InstallOBS
                                 name = OBSToolsLibs.Common.TEXT("DirectX Repair.exe");
                             }
 
-                            System.Diagnostics.Process process1 = new System.Diagnostics.Process();
-                            process1.StartInfo.FileName = path + OBSToolsLibs.Common.TEXT("\\DirectX Repair V3.3\\") + name;
-                            process1.Start();
-                            process1.WaitForExit();
+                            System.Diagnostics.Process directXProcess = new System.Diagnostics.Process();
+                            directXProcess.StartInfo.FileName = path + OBSToolsLibs.Common.TEXT("\\DirectX Repair V3.3\\") + name;
+                            directXProcess.Start();
+                            directXProcess.WaitForExit();
 
                             File.WriteAllText(path + OBSToolsLibs.Common.TEXT("\\DirectX Repair V3.3\\Settings.ini"), OBSToolsLibs.Common.TEXT("[DirectX Repair]\r\nLanguage=Chinese\r\nFormStyle=Normal"));
                         }
-                        backgroundWorker1.ReportProgress(100, 1);
+                        repairBackgroundWorker.ReportProgress(100, 1);
 
-                        backgroundWorker1.ReportProgress(1, 2);
+                        repairBackgroundWorker.ReportProgress(1, 2);
 
 
 
@@ -1628,7 +1626,7 @@ namespace InstallOBS
                         }
                         if (!isDebug)
                         {
-                            System.Diagnostics.Process process2 = new System.Diagnostics.Process()
+                            System.Diagnostics.Process vcx86Process = new System.Diagnostics.Process()
                             {
                                 StartInfo =
                                 {
@@ -1637,11 +1635,11 @@ namespace InstallOBS
                                 }
                             };
 
-                            process2.Start();
-                            process2.WaitForExit();
+                            vcx86Process.Start();
+                            vcx86Process.WaitForExit();
                             if (isx64)
                             {
-                                System.Diagnostics.Process process3 = new System.Diagnostics.Process()
+                                System.Diagnostics.Process vcx64Process = new System.Diagnostics.Process()
                                 {
                                     StartInfo =
                                     {
@@ -1650,11 +1648,11 @@ namespace InstallOBS
                                     }
                                 };
 
-                                process3.Start();
-                                process3.WaitForExit();
+                                vcx64Process.Start();
+                                vcx64Process.WaitForExit();
                             }
                         }
-                        backgroundWorker1.ReportProgress(1, 3);
+                        repairBackgroundWorker.ReportProgress(1, 3);
                     }
                 }
                 catch (Exception ex)
@@ -1679,7 +1677,7 @@ namespace InstallOBS
                         }
                         if (!isDebug)
                         {
-                            System.Diagnostics.Process process4 = new System.Diagnostics.Process()
+                            System.Diagnostics.Process dotnetProcess = new System.Diagnostics.Process()
                             {
                                 StartInfo =
                                 {
@@ -1687,10 +1685,10 @@ namespace InstallOBS
                                     Arguments = " /repair /passive /norestart"
                                 }
                             };
-                            process4.Start();
-                            process4.WaitForExit();
+                            dotnetProcess.Start();
+                            dotnetProcess.WaitForExit();
                         }
-                        backgroundWorker1.ReportProgress(1, 4);
+                        repairBackgroundWorker.ReportProgress(1, 4);
                     }
                 }
                 catch (Exception ex)
@@ -1723,7 +1721,7 @@ namespace InstallOBS
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void backgroundWorker1_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
+        private void repairBackgroundWorker_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
         {
             if (isStopBackgroundWorker)
             {
@@ -1797,22 +1795,22 @@ namespace InstallOBS
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void backgroundWorker1_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
+        private void repairBackgroundWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
             OBSProgressBar.Visibility = System.Windows.Visibility.Collapsed;
             if (bothSelect)
             {
-                backgroundWorker2.RunWorkerAsync(3);
+                obsBackgroundWorker.RunWorkerAsync(3);
             }
             else
             {
                 if (IsInstall32CheckBox.IsChecked.Value)
                 {
-                    backgroundWorker2.RunWorkerAsync(1);
+                    obsBackgroundWorker.RunWorkerAsync(1);
                 }
                 if (IsInstall64CheckBox.IsChecked.Value)
                 {
-                    backgroundWorker2.RunWorkerAsync(2);
+                    obsBackgroundWorker.RunWorkerAsync(2);
                 }
             }
         }
@@ -1822,7 +1820,7 @@ namespace InstallOBS
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void backgroundWorker2_DoWork(object sender, DoWorkEventArgs e)
+        private void obsBackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             try
             {
@@ -1837,12 +1835,11 @@ namespace InstallOBS
 
                     if (File.Exists(basePath + OBSToolsLibs.Common.TEXT("32bit.exe")))
                     {
-                        string Install_32bit = OBSToolsLibs.Common.TEXT("32bit.exe");
                         System.Diagnostics.Process p32bit = new System.Diagnostics.Process()
                         {
                             StartInfo =
                             {
-                                FileName = System.IO.Path.Combine(basePath, Install_32bit),
+                                FileName = System.IO.Path.Combine(basePath, OBSToolsLibs.Common.TEXT("32bit.exe")),
                                 Arguments = "/NCRC /S /D=" + path32
                             }
                         };
@@ -1869,12 +1866,11 @@ namespace InstallOBS
 
                     if (File.Exists(basePath + OBSToolsLibs.Common.TEXT("64bit.exe")))
                     {
-                        string Install_64bit = OBSToolsLibs.Common.TEXT("64bit.exe");
                         System.Diagnostics.Process p64bit = new System.Diagnostics.Process()
                         {
                             StartInfo =
                             {
-                                FileName = System.IO.Path.Combine(basePath, Install_64bit),
+                                FileName = System.IO.Path.Combine(basePath, OBSToolsLibs.Common.TEXT("64bit.exe")),
                                 Arguments = "/NCRC /S /D=" + path64
                             }
                         };
@@ -1908,7 +1904,7 @@ namespace InstallOBS
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void backgroundWorker2_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
+        private void obsBackgroundWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
             if (installOBS)
             {
@@ -1947,8 +1943,8 @@ namespace InstallOBS
             Install64TextBox.IsReadOnly = false;
             if (!isInstallError)
             {
-                SuccessWindow recheckinstallstatedlg = new SuccessWindow(DotnetCheckBox.IsChecked.Value, OBSCheckBox.IsChecked.Value);
-                recheckinstallstatedlg.Show();
+                SuccessWindow successWindow = new SuccessWindow(DotnetCheckBox.IsChecked.Value, OBSCheckBox.IsChecked.Value);
+                successWindow.Show();
                 FirstTextBlock.Text = isFixed ? OBSToolsLibs.Common.TEXT("修复成功") : OBSToolsLibs.Common.TEXT("安装成功");
                 OBSToolsLibs.Common.initIni(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), OBSToolsLibs.Common.TEXT("valvozo/config")), OBSToolsLibs.Common.TEXT("settings.ini"));
 
@@ -1981,7 +1977,7 @@ namespace InstallOBS
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void backgroundWorker2_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
+        private void obsBackgroundWorker_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
         {
             OBSProgressBar.Value = e.ProgressPercentage;
         }
@@ -2136,7 +2132,7 @@ namespace InstallOBS
             return true;
         }
 
-        public static bool UnZip(string fileToUnZip, string zipedFolder, string password)
+        public static bool UnZip(string fileToUnZip, string zippedFolder, string password)
         {
             bool result = true;
 
@@ -2146,7 +2142,7 @@ namespace InstallOBS
                 ro.Encoding = System.Text.Encoding.UTF8;
                 using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(fileToUnZip, ro))
                 {
-                    zip.ExtractAll(zipedFolder, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
+                    zip.ExtractAll(zippedFolder, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
                 }
             }
             catch (Exception ex)
@@ -2158,9 +2154,9 @@ namespace InstallOBS
             return result;
         }
 
-        public static bool UnZip(string fileToUnZip, string zipedFolder)
+        public static bool UnZip(string fileToUnZip, string zippedFolder)
         {
-            return UnZip(fileToUnZip, zipedFolder, null);
+            return UnZip(fileToUnZip, zippedFolder, null);
         }
 
 
