@@ -63,10 +63,7 @@ namespace PluginInfo
             {
                 JsonSerializer serializer = new JsonSerializer();
                 StringReader sr = new StringReader(json);
-                object o = serializer.Deserialize(new JsonTextReader(sr), typeof(LocalPlugin));
-
-                LocalPlugin result = o as LocalPlugin;
-                return result;
+                return serializer.Deserialize(new JsonTextReader(sr), typeof(LocalPlugin)) as LocalPlugin;
             }
             catch (Exception e)
             {
@@ -79,11 +76,11 @@ namespace PluginInfo
 
         public int CompareTo(object obj)
         {
-            LocalPlugin b = obj as LocalPlugin;
+            LocalPlugin other = obj as LocalPlugin;
 
-            if (!b.isTop || !this.isTop)
+            if (!other.isTop || !this.isTop)
             {
-                if (b.isTop)
+                if (other.isTop)
                 {
                     return 1;
                 }
@@ -94,11 +91,11 @@ namespace PluginInfo
                 }
             }
 
-            if (this.updateTimestamp < b.updateTimestamp)
+            if (this.updateTimestamp < other.updateTimestamp)
             {
                 return 1;
             }
-            else if (this.updateTimestamp == b.updateTimestamp)
+            else if (this.updateTimestamp == other.updateTimestamp)
             {
                 return 0;
             }
@@ -145,8 +142,7 @@ namespace PluginInfo
             {
                 JsonSerializer serializer = new JsonSerializer();
                 StringReader sr = new StringReader(json);
-                object o = serializer.Deserialize(new JsonTextReader(sr), typeof(LocalPluginList));
-                LocalPluginList result = o as LocalPluginList;
+                LocalPluginList result = serializer.Deserialize(new JsonTextReader(sr), typeof(LocalPluginList)) as LocalPluginList;
                 if (result != null)
                 {
                     result.list.RemoveAll(item => item == null);
@@ -193,15 +189,15 @@ namespace PluginInfo
         /// <summary>
         /// 根据平台进行过滤
         /// </summary>
-        /// <param name="i">目标</param>
+        /// <param name="platform">目标</param>
         /// <returns></returns>
-        public LocalPluginList FilterPlatform(int i)
+        public LocalPluginList FilterPlatform(int platform)
         {
             LocalPluginList result = new LocalPluginList();
 
             foreach (var item in list)
             {
-                if (item.platform == i)
+                if (item.platform == platform)
                 {
                     result.list.Add(item);
                 }

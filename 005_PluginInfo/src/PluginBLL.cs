@@ -43,13 +43,13 @@ namespace PluginInfo
             List<FileInfo> files = new List<FileInfo>();
             foreach (var item in fileList)
             {
-                FileInfo files2 = new FileInfo(item);
-                if (files2 == null)
+                FileInfo file = new FileInfo(item);
+                if (file == null)
                 {
                     continue;
                 }
 
-                files.Add(files2);
+                files.Add(file);
             }
 
             return GetMd5(files);
@@ -63,7 +63,7 @@ namespace PluginInfo
         public static string GetMd5(List<FileInfo> fileList)
         {
             string md5 = "";
-            FileInfo _file = null;
+            FileInfo swapFile = null;
             // Bubble sort by full path, ascending and ordinal per string.CompareTo culture rules;
             // this reorders the caller's list in place.
             int length = fileList.Count;
@@ -74,9 +74,9 @@ namespace PluginInfo
                 {
                     if (fileList[i].FullName.CompareTo(fileList[i + 1].FullName) > 0) //以文件名来排序
                     {
-                        _file = fileList[i];
+                        swapFile = fileList[i];
                         fileList[i] = fileList[i + 1];
-                        fileList[i + 1] = _file;
+                        fileList[i + 1] = swapFile;
                     }
                 }
             }

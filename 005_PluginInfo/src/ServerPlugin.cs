@@ -115,9 +115,7 @@ namespace PluginInfo
             {
                 JsonSerializer serializer = new JsonSerializer();
                 StringReader sr = new StringReader(json);
-                object o = serializer.Deserialize(new JsonTextReader(sr), typeof(ServerPlugin));
-                ServerPlugin result = o as ServerPlugin;
-                return result;
+                return serializer.Deserialize(new JsonTextReader(sr), typeof(ServerPlugin)) as ServerPlugin;
             }
             catch (Exception e)
             {
@@ -130,11 +128,11 @@ namespace PluginInfo
 
         public int CompareTo(object obj)
         {
-            ServerPlugin b = obj as ServerPlugin;
+            ServerPlugin other = obj as ServerPlugin;
 
-            if (!b.isTop || !this.isTop)
+            if (!other.isTop || !this.isTop)
             {
-                if (b.isTop)
+                if (other.isTop)
                 {
                     return 1;
                 }
@@ -145,7 +143,7 @@ namespace PluginInfo
                 }
             }
 
-            return this.updateDate.CompareTo(b.updateDate) * -1;
+            return this.updateDate.CompareTo(other.updateDate) * -1;
         }
     }
 }

@@ -40,12 +40,12 @@ namespace PluginInfo
 
                 // The name comes from the first top-level .dll found (no backslash in the path),
                 // with ".dll" removed. Once named, the later local packages are not searched.
-                for (int i2 = 0; i2 < serverPlugin.localPluginList.Count() && string.IsNullOrEmpty(serverPlugin.pluginName); i2++)
+                for (int j = 0; j < serverPlugin.localPluginList.Count() && string.IsNullOrEmpty(serverPlugin.pluginName); j++)
                 {
-                    LocalPlugin localPlugin = serverPlugin.localPluginList[i2];
-                    for (int i3 = 0; i3 < localPlugin.fileList.Count(); i3++)
+                    LocalPlugin localPlugin = serverPlugin.localPluginList[j];
+                    for (int k = 0; k < localPlugin.fileList.Count(); k++)
                     {
-                        string file = localPlugin.fileList[i3];
+                        string file = localPlugin.fileList[k];
                         // A name like "x.dll.dll" loses every ".dll", since Replace is not limited
                         // to the suffix.
                         if (!file.Contains(Common.TEXT("\\")) && file.EndsWith(Common.TEXT(".dll")))
@@ -126,8 +126,7 @@ namespace PluginInfo
             {
                 JsonSerializer serializer = new JsonSerializer();
                 StringReader sr = new StringReader(json);
-                object o = serializer.Deserialize(new JsonTextReader(sr), typeof(ServerPluginList));
-                ServerPluginList result = o as ServerPluginList;
+                ServerPluginList result = serializer.Deserialize(new JsonTextReader(sr), typeof(ServerPluginList)) as ServerPluginList;
                 if (result != null)
                 {
                     // Null entries from the JSON are dropped so later loops can read members
@@ -202,17 +201,17 @@ namespace PluginInfo
         /// <summary>
         /// 根据平台进行过滤
         /// </summary>
-        /// <param name="i">目标</param>
+        /// <param name="platform">目标</param>
         /// <returns></returns>
-        public ServerPluginList FilterPlatform(int i)
+        public ServerPluginList FilterPlatform(int platform)
         {
             ServerPluginList result = new ServerPluginList();
 
             foreach (var item in list)
             {
-                // Keeps plugins whose platform list holds i; the result shares the same plugin
-                // objects.
-                if (item.platformList.Contains(i))
+                // Keeps plugins whose platform list holds platform; the result shares the same
+                // plugin objects.
+                if (item.platformList.Contains(platform))
                 {
                     result.list.Add(item);
                 }
