@@ -79,13 +79,13 @@ namespace SelfBLL
             // The browser path is cut at the first ".exe". For the value "C:\B\b.exe" with
             // surrounding quotes, the index is 7, so +4 keeps the opening quote and +5 also keeps
             // the closing one.
-            String args = filePath.Substring(0, filePath.ToLower().IndexOf(Common.TEXT(".exe")) + 4);
+            String browserExe = filePath.Substring(0, filePath.ToLower().IndexOf(Common.TEXT(".exe")) + 4);
             if (filePath.StartsWith("\""))
-                args = filePath.Substring(0, filePath.ToLower().IndexOf(Common.TEXT(".exe")) + 5);
+                browserExe = filePath.Substring(0, filePath.ToLower().IndexOf(Common.TEXT(".exe")) + 5);
             // The existence check uses that path without its quotes: C:\B\b.exe in both forms.
-            if (File.Exists(args.Trim('"')))
+            if (File.Exists(browserExe.Trim('"')))
             {
-                Process.Start(args, "\"" + uri.AbsoluteUri + "\"");
+                Process.Start(browserExe, "\"" + uri.AbsoluteUri + "\"");
             }
             else
             {
@@ -132,17 +132,17 @@ namespace SelfBLL
         /// because the kill ends this process.
         /// </summary>
         public static void restart() {
-            String largeFile = Process.GetCurrentProcess().MainModule.FileName;
+            String mainModuleFile = Process.GetCurrentProcess().MainModule.FileName;
             // The last segment after splitting on backslashes is the file name; for example,
             // C:\A\x.exe gives x.exe.
-            String[] largeFileArr = largeFile.Split(new char[] { '\\' });
+            String[] mainModuleFileParts = mainModuleFile.Split(new char[] { '\\' });
             String path = Assembly.GetExecutingAssembly().Location;
             String folder = path.Substring(0, path.LastIndexOf(Common.TEXT("\\")));
             String filename = path.Substring(path.LastIndexOf(Common.TEXT("\\"))).Replace(Common.TEXT("\\"), "");
             //启动新程序
             Process started = Process.Start(Path.Combine(folder, Common.TEXT("OBSTools.exe")));
             //关掉自己
-            RunCmd(Common.TEXT("taskkill /im ") + "\"" + largeFileArr[largeFileArr.Length - 1] + "\"" + Common.TEXT(" /fi \"PID ne ") + started.Id + "\"" + Common.TEXT(" /f"));
+            RunCmd(Common.TEXT("taskkill /im ") + "\"" + mainModuleFileParts[mainModuleFileParts.Length - 1] + "\"" + Common.TEXT(" /fi \"PID ne ") + started.Id + "\"" + Common.TEXT(" /f"));
         }
 
         /// <summary>

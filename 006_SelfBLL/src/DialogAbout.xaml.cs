@@ -25,14 +25,12 @@ namespace SelfBLL
         {
             //初始化窗体
             InitializeComponent();
-            String title = Common.TEXT("关于");
-            String title2 = aboutTitle;
-            TitleTextBlock.Text = title;
+            TitleTextBlock.Text = Common.TEXT("关于");
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
             // The window handle exists only from SourceInitialized on, so the system-menu
             // stripping is hooked here rather than run in the constructor.
             SourceInitialized += DeleteAltMenuWindow_SourceInitialized;
-            AboutTitle.Text = title2;
+            AboutTitle.Text = aboutTitle;
             AboutAdv.Text = adv;
             AboutVersion.Text = Common.TEXT("程序版本: ") + version;
             AboutUpdateDate.Text = Common.TEXT("发布日期: ") + date;
@@ -102,8 +100,8 @@ namespace SelfBLL
             // Items are removed from the last position to the first because removing by position
             // shifts later items down; with 5 items, going forward would remove positions 0, 1, 2
             // of a shrinking list and leave two behind.
-            IntPtr _hwnd = new WindowInteropHelper(this).Handle;
-            IntPtr hmenu = BLL.GetSystemMenu(_hwnd, 0);
+            IntPtr hwnd = new WindowInteropHelper(this).Handle;
+            IntPtr hmenu = BLL.GetSystemMenu(hwnd, 0);
             int cnt = BLL.GetMenuItemCount(hmenu);
             for (int i = cnt - 1; i >= 0; i--)
                 BLL.RemoveMenu(hmenu, i, BLL.MF_BYPOSITION | BLL.MF_DISABLED);

@@ -93,7 +93,7 @@ namespace SelfBLL
         {
             // SetDataObject replaces all clipboard content, so no separate Clear is needed as in
             // the error dialog.
-            Clipboard.SetDataObject(Common.qqNumber.ToString());
+            Clipboard.SetDataObject(Common.qqNumber);
             DialogTip dt = new DialogTip(Common.TEXT("复制到剪切板"), Common.TEXT("已将QQ群号")+Common.qqNumber + Common.TEXT("复制到剪切板"));
             dt.OKButton.Visibility = Visibility.Hidden;
             dt.CancelButton.Content = Common.TEXT("确定");

@@ -71,8 +71,8 @@ namespace SelfBLL
         {
             // Removed from the last position to the first, because each removal by position shifts
             // the later items down.
-            IntPtr _hwnd = new WindowInteropHelper(this).Handle;
-            IntPtr hmenu = BLL.GetSystemMenu(_hwnd, 0);
+            IntPtr hwnd = new WindowInteropHelper(this).Handle;
+            IntPtr hmenu = BLL.GetSystemMenu(hwnd, 0);
             int cnt = BLL.GetMenuItemCount(hmenu);
             for (int i = cnt - 1; i >= 0; i--)
                 BLL.RemoveMenu(hmenu, i, BLL.MF_BYPOSITION | BLL.MF_DISABLED);

@@ -62,7 +62,7 @@ namespace SelfBLL
             // Walks from the last index down, so a removal cannot shift an item not yet visited.
             for (int i = count - 1; i >= 0; i--)
             {
-                BLL.RemoveMenu(hMenu, i, 0x00000400 | 0x00000002);
+                BLL.RemoveMenu(hMenu, i, BLL.MF_BYPOSITION | BLL.MF_DISABLED);
             }
         }
     }

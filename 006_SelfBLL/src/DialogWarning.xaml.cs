@@ -72,7 +72,7 @@ namespace SelfBLL
             // skips the loop.
             for (int i = count - 1; i >= 0; i--)
             {
-                BLL.RemoveMenu(hMenu, i, 0x00000400 | 0x00000002);
+                BLL.RemoveMenu(hMenu, i, BLL.MF_BYPOSITION | BLL.MF_DISABLED);
             }
         }
     }
