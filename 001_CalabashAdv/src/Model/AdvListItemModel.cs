@@ -16,7 +16,7 @@ namespace CalabashAdv.Model
         public int top2;
 
         public const int defaultSeconds = -1;
-        public int seconds = -1;
+        public int seconds = defaultSeconds;
 
         public int modelFlag = -1;
 
